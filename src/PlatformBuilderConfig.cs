@@ -1,0 +1,8 @@
+using UnityEngine;
+
+[System.Serializable]
+public class PlatformBuilderConfig
+{
+    public int buildNumber;
+    public string VersionName;
+}

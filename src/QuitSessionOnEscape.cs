@@ -1,0 +1,35 @@
+using System;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Random = UnityEngine.Random;
+
+public class QuitSessionOnEscape : MonoBehaviour
+{
+    public bool checkInput;
+
+    void Update()
+    {
+        if (Input.GetKeyDown(KeyCode.Escape) && checkInput)
+        {
+            ExitSession();
+        }
+    }
+
+    public void ExitSession()
+    {
+        var fader = FindObjectOfType<ScreenFader>();
+
+        var hubName = "hub";
+
+        var gmInstance = FindObjectOfType<GeneralManager>();
+        if (gmInstance != null)
+        {
+            hubName = gmInstance.HubSceneName;
+        }
+
+        TorradorSceneManager.GetInstance().TransitionTo(hubName);
+    }
+
+
+
+}
