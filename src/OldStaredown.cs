@@ -11,6 +11,7 @@ public class OldStaredown : MonoBehaviour
     public float gazeProgress;
     private iVrGui currentVrGuiObject;
     private bool currentVrObjectAlreadyActivated;
+    protected bool gazeActivation = true;
 
     private void Start()
     {
@@ -33,7 +34,7 @@ public class OldStaredown : MonoBehaviour
             {
                 if (current == currentVrGuiObject)
                 {
-                    if (currentVrGuiObject.IsGazeActivatable() && !currentVrObjectAlreadyActivated)
+                    if (gazeActivation && currentVrGuiObject.IsGazeActivatable() && !currentVrObjectAlreadyActivated)
                     {
                         currentGazeTimeLeft -= Time.deltaTime;
                         gazeProgress = 1f - currentGazeTimeLeft / GazeToActivateTime;

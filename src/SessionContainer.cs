@@ -1,5 +1,4 @@
 using System;
-using DG.Tweening.Plugins;
 using UnityEngine;
 
 public class SessionContainer : MonoBehaviour

@@ -1,7 +1,6 @@
 using TORRADOR;
 using System;
 using UnityEngine;
-using UnityEngine.Networking;
 
 namespace OldSessionmaker
 {
