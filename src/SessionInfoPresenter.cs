@@ -100,7 +100,7 @@ public class SessionInfoPresenter : MonoBehaviour {
             }
         }
 
-        if (myLoadedSession.audiofile != null) {
+        if (myLoadedSession.audiofile != null && !string.IsNullOrEmpty(myLoadedSession.audiofile.Path)) {
             sb.Add("recorded audiofile");
         }
 

@@ -41,6 +41,8 @@ public class SessionManager : MonoBehaviour {
             //if the hypnoscript is assigned and we want to call a hardcoded, we do so now
             if (HypnoScript != null && OverrideForHardCodedSession) {
                 HypnoScript.LoadHardCodedSession();
+                SetTimerFromSessionLength();
+                initialized = true;
             }
         }
         else {
@@ -142,7 +144,7 @@ public class SessionManager : MonoBehaviour {
             hypnoScriptLoaded = HypnoScript.InitWithTextScript(session.textScript);
         }
 
-        if (session.audiofile != null) {
+        if (session.audiofile != null && !string.IsNullOrEmpty(session.audiofile.Path)) {
             var audiofilepath = sessionExtractedPath + session.audiofile.Path;
             Debug.Log("audiofilepath: " + audiofilepath);
             var extension = Path.GetExtension(audiofilepath);
@@ -165,7 +167,7 @@ public class SessionManager : MonoBehaviour {
             }
         }
         else {
-            sessionLength = 60000;
+            sessionLength = 0;
             SetTimerFromSessionLength();
             initialized = true;
         }
