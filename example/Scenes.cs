@@ -114,9 +114,9 @@ namespace Example
             VrButton("CancelDeleteButton", deletePanel.transform, () => deletePanel.SetActive(false), "Cancel");
 
             var settings = Go("CustomSettings", info.transform);
-            var toggleOverride = VrToggle("OverrideToggle", Go("Toggle_Override", settings.transform).transform, presenter.UpdateOverrideToggle);
-            var toggleLoop = VrToggle("LoopToggle", Go("Toggle_Loop", settings.transform).transform, presenter.UpdateLoopToggle);
-            var toggleNoMenu = VrToggle("NoMenuToggle", Go("Toggle_NoMenu", settings.transform).transform, presenter.UpdateNoMenuToggle);
+            VrToggle("Toggle_Override", settings.transform, presenter.UpdateOverrideToggle);
+            VrToggle("Toggle_Loop", settings.transform, presenter.UpdateLoopToggle);
+            VrToggle("Toggle_NoMenu", settings.transform, presenter.UpdateNoMenuToggle);
             var icon = Element("Icon", info.transform);
             presenter.HubScenManager = hubScenes;
             presenter.Set("titleText", Label("SessionTitle", info.transform)).Set("descriptionText", Label("Description", info.transform))

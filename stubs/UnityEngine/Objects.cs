@@ -106,7 +106,7 @@ namespace UnityEngine
         {
             var result = new List<T>();
             foreach (var go in Engine.Subtree(this))
-                if (includeInactive || go.activeInHierarchy) result.AddRange(go.GetComponents<T>());
+                if (includeInactive || go.activeInHierarchy || go == this) result.AddRange(go.GetComponents<T>());
             return result.ToArray();
         }
     }
