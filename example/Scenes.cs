@@ -205,8 +205,10 @@ namespace Example
             }
             var changer = spiralRoot.Add<SpiralChanger>().Set("ScreenFader", fader);
             var fx = spiralRoot.Add<FxPositionManager>();
-            root.Add<RealignOnButtonPress>().positionManager = fx;
             root.Add<CardboardMagnetSensor>();
+            // the stand-alone session ends on any input; the player realigns the spiral
+            if (embedded) root.Add<QuitSessionOnAnyInput>();
+            else root.Add<RealignOnButtonPress>().positionManager = fx;
 
             var exit = root.Add<QuitSessionOnEscape>();
             exit.checkInput = true;
