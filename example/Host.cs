@@ -158,6 +158,8 @@ namespace Example
             XRDevice.model = model;
             var manager = UnityEngine.Object.FindObjectOfType<TorradorVrManager>();
             manager?.UpdateVrPlatform();
+            // the hub shows the controllers of the platform it runs on
+            manager?.ShowControllers(true);
             Engine.Frame(FrameTime);
             if (manager != null) output.WriteLine("platform: " + manager.CurrentVrPlatform + " controller: " + manager.GetControllerType());
         }
@@ -193,7 +195,7 @@ namespace Example
                 return;
             }
             var go = Engine.AllObjects.FirstOrDefault(g => g.name == name) ?? Find(name);
-            output.WriteLine($"{go.name} ({(go.activeInHierarchy ? "active" : "inactive")}, layer {go.layer})");
+            output.WriteLine($"{go.name} ({(go.activeInHierarchy ? "active" : "inactive")}, layer {go.layer}, parent {go.transform.parent?.gameObject.name})");
             foreach (var c in go.GetComponents<Component>()) output.WriteLine("  " + c.GetType().Name + ": " + Describe(c));
         }
 

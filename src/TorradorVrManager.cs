@@ -371,6 +371,10 @@ public class TorradorVrManager : MonoBehaviour
 	/// <summary> check for escape button (aka back button press) and terminate application </summary>
 	private void HandleApplicationQuitThroughBackOrX()
 	{
+		if (GetInput(UnifiedInput.BACK))
+		{
+			Application.Quit();
+		}
 	}
     
 	/// <summary> Update the button states for buttons associated with axis</summary>

@@ -106,7 +106,7 @@ namespace UnityEngine
         public static int height { get; set; } = 1080;
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
         public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = refreshRate };
-        public static int refreshRate { get; set; } = 60;
+        public static int refreshRate { get; set; } = 30;
     }
 
     public struct NetworkPlayer { public string ipAddress; }
