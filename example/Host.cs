@@ -204,9 +204,10 @@ namespace Example
         {
             var own = typeof(Component).GetMethod("Describe", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(c, null) as string;
             if (own != null) return own;
-            return string.Join(", ", c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly)
-                .Where(f => f.FieldType.IsPrimitive || f.FieldType == typeof(string) || f.FieldType.IsEnum)
-                .Select(f => f.Name + " " + f.GetValue(c)));
+            static bool Plain(Type t) => t.IsPrimitive || t == typeof(string) || t.IsEnum;
+            var flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly;
+            return string.Join(", ", c.GetType().GetFields(flags).Where(f => Plain(f.FieldType)).Select(f => f.Name + " " + f.GetValue(c))
+                .Concat(c.GetType().GetProperties(flags).Where(p => Plain(p.PropertyType) && p.CanRead).Select(p => p.Name + " " + p.GetValue(c))));
         }
     }
 }

@@ -42,6 +42,7 @@ public class CardboardMagnetSensor : MonoBehaviour
 {
     public static event Action OnCardboardTrigger;
     public static void Trigger() => OnCardboardTrigger?.Invoke();
+    internal static void Reset() => OnCardboardTrigger = null;
 }
 
 /// <summary>Stand-in for an outside file browser panel: the host's `pick` answers it.</summary>

@@ -48,6 +48,7 @@ namespace UnityEngine
             Time.time = 0; Time.timeScale = 1;
             Input.Reset(); XR.XRSettings.Reset(); Application.quitRequested = false;
             AudioSource.Reset();
+            CardboardMagnetSensor.Reset();
             SceneLoaded = null;
         }
 
