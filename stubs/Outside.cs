@@ -137,6 +137,8 @@ namespace UIWidgets
         public ListViewIconsItemDescription SelectedItem =>
             SelectedIndex >= 0 && SelectedIndex < DataSource.Count ? DataSource[SelectedIndex] : null;
 
+        internal override string Describe() => "entries " + string.Join(", ", DataSource.Select(d => d.Name)) + " selected " + SelectedItem?.Name;
+
         public void Select(int index)
         {
             SelectedIndex = index;

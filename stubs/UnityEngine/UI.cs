@@ -60,6 +60,7 @@ namespace UnityEngine.UI
     public class Selectable : Behaviour
     {
         public bool interactable = true;
+        internal override string Describe() => "interactable " + interactable;
     }
 
     public class Button : Selectable
