@@ -37,7 +37,6 @@ namespace UnityEngine
         static double pendingFrames;
 
         public AudioClip clip;
-        public bool loop;
         public float volume = 1f, pitch = 1f;
         public bool isPlaying { get; private set; }
         public float time { get; set; }
@@ -68,7 +67,7 @@ namespace UnityEngine
                 for (int i = 0; c != null && i < frames; i++)
                 {
                     int index = (int)((source.time + (double)i / OutputRate) * c.frequency);
-                    if (index >= c.samples) { if (!source.loop) break; index %= c.samples; }
+                    if (index >= c.samples) break;
                     buffer[2 * i] = c.data[index * c.channels] * source.volume;
                     buffer[2 * i + 1] = c.data[index * c.channels + c.channels - 1] * source.volume;
                 }
@@ -76,10 +75,7 @@ namespace UnityEngine
                     if (Engine.Method(b.GetType(), "OnAudioFilterRead") != null) Engine.Call(b, "OnAudioFilterRead", buffer, 2);
                 for (int i = 0; i < sum.Length; i++) sum[i] += buffer[i];
                 source.time += (float)frames / OutputRate;
-                if (c != null && source.time >= c.length)
-                {
-                    if (source.loop) source.time %= c.length; else source.isPlaying = false;
-                }
+                if (c != null && source.time >= c.length) source.isPlaying = false;
             }
             if (OutputPath != null) mix.AddRange(sum);
         }

@@ -12,7 +12,6 @@ namespace UnityEngine
         public static Vector2 zero => new Vector2(0, 0);
         public void Scale(Vector2 s) { x *= s.x; y *= s.y; }
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
-        public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
         public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
         public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
         public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0);
@@ -31,7 +30,6 @@ namespace UnityEngine
         public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z);
         public Vector3 normalized { get { var m = magnitude; return m > 1e-6f ? this * (1 / m) : zero; } }
         public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
-        public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
         public static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
         public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
@@ -97,12 +95,6 @@ namespace UnityEngine
             var t = 2 * Vector3.Cross(u, v);
             return v + q.w * t + Vector3.Cross(u, t);
         }
-
-        public static float Angle(Quaternion a, Quaternion b)
-        {
-            var d = Math.Min(Math.Abs(a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w), 1f);
-            return (float)(2 * Math.Acos(d)) * Mathf.Rad2Deg;
-        }
     }
 
     public struct Pose
@@ -117,7 +109,6 @@ namespace UnityEngine
         public float r, g, b, a;
         public Color(float r, float g, float b, float a = 1f) { this.r = r; this.g = g; this.b = b; this.a = a; }
         public static Color white => new Color(1, 1, 1, 1);
-        public static Color black => new Color(0, 0, 0, 1);
         public static Color red => new Color(1, 0, 0, 1);
         public static Color Lerp(Color x, Color y, float t) =>
             new Color(x.r + (y.r - x.r) * t, x.g + (y.g - x.g) * t, x.b + (y.b - x.b) * t, x.a + (y.a - x.a) * t);
@@ -141,15 +132,13 @@ namespace UnityEngine
         public static int Max(int a, int b) => Math.Max(a, b);
         public static float Abs(float v) => Math.Abs(v);
         public static float Sin(float v) => (float)Math.Sin(v);
-        public static float Clamp(float v, float min, float max) => Math.Clamp(v, min, max);
         public static float Lerp(float a, float b, float t) => a + (b - a) * Math.Clamp(t, 0, 1);
         public static float Repeat(float t, float length) => Math.Clamp(t - (float)Math.Floor(t / length) * length, 0, length);
     }
 
     public static class Random
     {
-        static System.Random rng = new System.Random();
-        public static void InitState(int seed) => rng = new System.Random(seed);
+        static readonly System.Random rng = new System.Random();
         public static float value => (float)rng.NextDouble();
         public static float Range(float min, float max) => min + (float)rng.NextDouble() * (max - min);
         public static int Range(int min, int max) => max <= min ? min : rng.Next(min, max);

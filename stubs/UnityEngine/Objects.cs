@@ -148,7 +148,6 @@ namespace UnityEngine
             Debug.LogError("Coroutine couldn't be started because the game object '" + name + "' is inactive!");
             return null;
         }
-        public void StopAllCoroutines() => Coroutines.StopAll(this);
     }
 
     public class Transform : Component
@@ -197,7 +196,6 @@ namespace UnityEngine
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
         public Vector3 forward => rotation * Vector3.forward;
-        public Vector3 up => rotation * Vector3.up;
 
         public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
         public Vector3 InverseTransformPoint(Vector3 p)
@@ -207,7 +205,6 @@ namespace UnityEngine
             return new Vector3(local.x / s.x, local.y / s.y, local.z / s.z);
         }
         public void Rotate(Vector3 eulers) => localRotation = localRotation * Quaternion.Euler(eulers);
-        public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
 
         internal override string Describe() =>
             $"position {position} rotation {eulerAngles} localPosition {localPosition} localRotation {localEulerAngles} scale {localScale}";

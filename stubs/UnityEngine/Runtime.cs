@@ -22,7 +22,6 @@ namespace UnityEngine
         static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
         public static Vector3 mousePosition { get; set; }
 
-        public static bool GetKey(KeyCode k) => held.Contains("key:" + k);
         public static bool GetKeyDown(KeyCode k) => down.Contains("key:" + k);
         public static bool GetKeyUp(KeyCode k) => up.Contains("key:" + k);
         public static bool GetButtonDown(string b) => down.Contains("button:" + b);
@@ -92,7 +91,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Console.WriteLine("[log] " + message);
-        public static void LogWarning(object message) => Console.WriteLine("[warning] " + message);
         public static void LogError(object message) => Console.WriteLine("[error] " + message);
     }
 
@@ -127,7 +125,6 @@ namespace UnityEngine
     {
         public float distance;
         public Transform transform;
-        public Collider collider;
     }
 
     public struct LayerMask
@@ -183,7 +180,7 @@ namespace UnityEngine
                 }
                 if (miss || near > best) continue;
                 best = near;
-                hit = new RaycastHit { distance = near, transform = t, collider = box };
+                hit = new RaycastHit { distance = near, transform = t };
             }
             return hit.transform != null;
         }
@@ -253,7 +250,6 @@ namespace UnityEngine
         public Vector2 mainTextureOffset;
         public Vector2 mainTextureScale = new Vector2(1, 1);
         public void SetFloat(string property, float value) => floats[property] = value;
-        public float GetFloat(string property) => floats.TryGetValue(property, out var v) ? v : 0f;
     }
 
     public class Renderer : Component
