@@ -119,8 +119,8 @@ namespace Example
             }
             var go = Find(name);
             if (go.GetComponent<iVrGui>() is { } gui) gui.Activate();
-            else if (go.GetComponent<Button>() is { } button) button.onClick.Invoke();
-            else if (go.GetComponent<Toggle>() is { } toggle) toggle.isOn = !toggle.isOn;
+            else if (go.GetComponent<Button>() is { } button) { if (button.interactable) button.onClick.Invoke(); }
+            else if (go.GetComponent<Toggle>() is { } toggle) { if (toggle.interactable) toggle.isOn = !toggle.isOn; }
             else throw new ArgumentException(go.name + " is not clickable");
         }
 

@@ -111,8 +111,15 @@ namespace Tests
             Assert.Equal(1, libraryLoads);
             Run("wait 1");
             Assert.Equal(2, libraryLoads);
-            Run("look UprightButton", "mouse LibraryButton");
+            var gazer = Find<Staredown>("Gazer");
+            gazer.SetActive(false);
+            Run("look UprightButton", "look LibraryButton", "wait 2.5", "button Fire1");
+            Assert.Equal(2, libraryLoads);
+            gazer.SetActive(true);
+            Run("look UprightButton", "look LibraryButton", "wait 2.5");
             Assert.Equal(3, libraryLoads);
+            Run("look UprightButton", "mouse LibraryButton");
+            Assert.Equal(4, libraryLoads);
             Run("mouse ImportButton");
             Assert.False(Obj("Canvas").transform.Find("ImportPanel").gameObject.activeSelf);
         }
