@@ -70,7 +70,6 @@ namespace UnityEngine
             Engine.Register(this);
         }
 
-        public GameObject gameObject => this;
         public bool activeSelf => activeSelf_;
         public bool activeInHierarchy => activeSelf_ && !destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
@@ -193,8 +192,8 @@ namespace UnityEngine
             get => parent_ == null ? localRotation : parent_.rotation * localRotation;
             set => localRotation = parent_ == null ? value : Quaternion.Inverse(parent_.rotation) * value;
         }
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-        public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
+        public Vector3 eulerAngles => rotation.eulerAngles;
+        public Vector3 localEulerAngles => localRotation.eulerAngles;
         public Vector3 forward => rotation * Vector3.forward;
 
         public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);

@@ -13,7 +13,6 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         protected List<Delegate> listeners = new List<Delegate>();
-        public void RemoveAllListeners() => listeners.Clear();
         internal UnityEventBase Remapped(Func<Delegate, Delegate> remap)
         {
             var copy = (UnityEventBase)MemberwiseClone();
