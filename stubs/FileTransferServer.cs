@@ -20,7 +20,7 @@ public class FileTransferServer : MonoBehaviour
     readonly List<string> servers = new List<string>();
     UdpClient listener, queries;
     TcpListener files;
-    TcpClient download;
+    Socket download;
     string root;
     string currentFile = "";
     float progress = -1;
@@ -36,7 +36,10 @@ public class FileTransferServer : MonoBehaviour
             listener = new UdpClient(new IPEndPoint(IPAddress.Any, port));
             files = new TcpListener(IPAddress.Any, port);
             files.Start();
-            Background(AnswerQueries);
+            // sockets are handed to their threads here, so a later OnDisable can't leave a thread without one
+            var socket = listener.Client;
+            int ownQueryPort = ((IPEndPoint)Queries().Client.LocalEndPoint).Port;
+            Background(() => AnswerQueries(socket, ownQueryPort));
             Background(ServeFiles);
         }
         catch (SocketException)
@@ -92,13 +95,13 @@ public class FileTransferServer : MonoBehaviour
             requestFrame = Time.frameCount;
         }
         var target = Path.Combine(Application.persistentDataPath, folder ?? "", fileName);
-        var client = download = new TcpClient();
+        var client = download = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
         Background(() =>
         {
             try
             {
                 client.Connect(IPAddress.Parse(server), port);
-                using var stream = client.GetStream();
+                using var stream = new NetworkStream(client);
                 var request = Encoding.UTF8.GetBytes(fileName + "\n");
                 stream.Write(request, 0, request.Length);
                 var reader = new BinaryReader(stream);
@@ -151,40 +154,43 @@ public class FileTransferServer : MonoBehaviour
     {
         if (queries != null) return queries;
         queries = new UdpClient(new IPEndPoint(IPAddress.Any, 0)) { EnableBroadcast = true };
-        Background(ReceiveAnswers);
+        var socket = queries.Client;
+        Background(() => ReceiveAnswers(socket));
         return queries;
     }
 
     static void Background(Action work) => new Thread(() => work()) { IsBackground = true }.Start();
 
-    void ReceiveAnswers()
+    void ReceiveAnswers(Socket socket)
     {
-        var socket = queries;
+        var buffer = new byte[64];
         try
         {
             while (true)
             {
-                var from = new IPEndPoint(IPAddress.Any, 0);
-                if (Encoding.ASCII.GetString(socket.Receive(ref from)) != Answer) continue;
+                EndPoint from = new IPEndPoint(IPAddress.Any, 0);
+                int length = socket.ReceiveFrom(buffer, ref from);
+                if (Encoding.ASCII.GetString(buffer, 0, length) != Answer) continue;
+                var address = ((IPEndPoint)from).Address.ToString();
                 lock (gate)
-                    if (!servers.Contains(from.Address.ToString())) servers.Add(from.Address.ToString());
+                    if (!servers.Contains(address)) servers.Add(address);
             }
         }
         catch (Exception e) when (e is SocketException || e is ObjectDisposedException) { }
     }
 
-    void AnswerQueries()
+    void AnswerQueries(Socket socket, int ownQueryPort)
     {
-        var socket = listener;
         var answer = Encoding.ASCII.GetBytes(Answer);
+        var buffer = new byte[64];
         try
         {
             while (true)
             {
-                var from = new IPEndPoint(IPAddress.Any, 0);
-                var query = Encoding.ASCII.GetString(socket.Receive(ref from));
+                EndPoint from = new IPEndPoint(IPAddress.Any, 0);
+                int length = socket.ReceiveFrom(buffer, ref from);
                 // a server does not answer its own search
-                if (query == Query && from.Port != ((IPEndPoint)Queries().Client.LocalEndPoint).Port) socket.Send(answer, answer.Length, from);
+                if (Encoding.ASCII.GetString(buffer, 0, length) == Query && ((IPEndPoint)from).Port != ownQueryPort) socket.SendTo(answer, from);
             }
         }
         catch (Exception e) when (e is SocketException || e is ObjectDisposedException) { }
