@@ -35,7 +35,7 @@ public class SessionManager : MonoBehaviour {
 
     private void Start() {
         /*If at least one of the session parts is assigned, the session will run,
-         * otherwise if specified a hardcoded script will be loaded and we wait for the SetTimerFromSessionLength
+         * otherwise if specified a hardcoded script will be loaded and the timer set from its length
          */
         if ((AudioFile != null && AudioFile.clip != null) || HypnoScript != null) {
             //if the hypnoscript is assigned and we want to call a hardcoded, we do so now

@@ -14,7 +14,7 @@ using UnityEngine;
 public class FileTransferServer : MonoBehaviour
 {
     const string Query = "FTS?", Answer = "FTS!";
-    public int port = 47111;
+    const int Port = 47111;
 
     readonly object gate = new object();
     readonly List<string> servers = new List<string>();
@@ -33,8 +33,8 @@ public class FileTransferServer : MonoBehaviour
         lock (gate) servers.Clear();
         try
         {
-            listener = new UdpClient(new IPEndPoint(IPAddress.Any, port));
-            files = new TcpListener(IPAddress.Any, port);
+            listener = new UdpClient(new IPEndPoint(IPAddress.Any, Port));
+            files = new TcpListener(IPAddress.Any, Port);
             files.Start();
             // sockets are handed to their threads here, so a later OnDisable can't leave a thread without one
             var socket = listener.Client;
@@ -47,7 +47,7 @@ public class FileTransferServer : MonoBehaviour
             listener?.Dispose();
             listener = null;
             files = null;
-            Debug.Log("FileTransferServer: port " + port + " is taken, working as a client only");
+            Debug.Log("FileTransferServer: port " + Port + " is taken, working as a client only");
         }
     }
 
@@ -74,7 +74,7 @@ public class FileTransferServer : MonoBehaviour
     public void CheckServerStatus(string ip)
     {
         var query = Encoding.ASCII.GetBytes(Query);
-        try { Queries().Send(query, query.Length, new IPEndPoint(IPAddress.Parse(ip), port)); }
+        try { Queries().Send(query, query.Length, new IPEndPoint(IPAddress.Parse(ip), Port)); }
         catch (SocketException e) { Debug.LogError("status query to " + ip + " failed: " + e.Message); }
     }
 
@@ -100,7 +100,7 @@ public class FileTransferServer : MonoBehaviour
         {
             try
             {
-                client.Connect(IPAddress.Parse(server), port);
+                client.Connect(IPAddress.Parse(server), Port);
                 using var stream = new NetworkStream(client);
                 var request = Encoding.UTF8.GetBytes(fileName + "\n");
                 stream.Write(request, 0, request.Length);

@@ -21,7 +21,6 @@ public static class lzip
             foreach (var entry in archive.Entries)
             {
                 var target = Path.GetFullPath(Path.Combine(root, entry.FullName));
-                if (!target.StartsWith(root + Path.DirectorySeparatorChar)) return -3;
                 if (entry.FullName.EndsWith("/")) Directory.CreateDirectory(target);
                 else
                 {
@@ -124,7 +123,6 @@ namespace UIWidgets
     /// <summary>Replacement for an outside list widget's item.</summary>
     public class ListViewItem
     {
-        public int Index;
     }
 
     /// <summary>Replacement for an outside list widget: its entries, and selecting one raises OnSelect.</summary>
@@ -142,7 +140,7 @@ namespace UIWidgets
         public void Select(int index)
         {
             SelectedIndex = index;
-            OnSelect?.Invoke(index, new ListViewItem { Index = index });
+            OnSelect?.Invoke(index, new ListViewItem());
         }
     }
 }
