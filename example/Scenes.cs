@@ -43,7 +43,7 @@ namespace Example
 
         static void Hub()
         {
-            if (Object.FindObjectOfType<GeneralManager>() == null) Go("GeneralManager").Add<GeneralManager>();
+            Go("GeneralManager").Add<GeneralManager>();
             var root = Go("Hub", null, false);
             var rig = Go("CameraRig", root.transform);
             rig.Add<PositionHandler>();
@@ -181,7 +181,7 @@ namespace Example
 
         static void Player(bool embedded)
         {
-            if (Object.FindObjectOfType<GeneralManager>() == null) Go("GeneralManager").Add<GeneralManager>();
+            Go("GeneralManager").Add<GeneralManager>();
             var root = Go("Player", null, false);
             var camera = MainCamera(root.transform);
             var leftEye = Go("LeftEyeCamera", camera.transform);

@@ -42,7 +42,6 @@ public class SessionManager : MonoBehaviour {
             if (HypnoScript != null && OverrideForHardCodedSession) {
                 HypnoScript.LoadHardCodedSession();
                 SetTimerFromSessionLength();
-                initialized = true;
             }
         }
         else {

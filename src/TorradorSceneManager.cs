@@ -51,12 +51,6 @@ public class TorradorSceneManager : MonoBehaviour
     {
         SceneManager.LoadScene(sceneName);
         yield return null;
-        var fader = FindObjectOfType<ScreenFader>();
-        if (fader != null)
-        {
-            fader.SetFaded(true);
-            fader.FadeIn(FadeTime);
-        }
         if (onLoaded != null)
         {
             onLoaded();

@@ -10,7 +10,7 @@ namespace DG.Tweening
     public delegate void DOSetter<in T>(T pNewValue);
     public delegate void TweenCallback();
 
-    public enum Ease { Unset, Linear, InOutSine, OutQuad }
+    public enum Ease { InOutSine, OutQuad }
 
     public class Tweener
     {
@@ -39,7 +39,6 @@ namespace DG.Tweening
 
         float Eased(float t) => ease switch
         {
-            Ease.Linear => t,
             Ease.InOutSine => -(float)(Math.Cos(Math.PI * t) - 1) / 2,
             _ => 1 - (1 - t) * (1 - t),
         };

@@ -30,7 +30,8 @@ public class FileTransferServer : MonoBehaviour
     void OnEnable()
     {
         root = Application.persistentDataPath;
-        lock (gate) servers.Clear();
+        // a new serving starts with no progress
+        lock (gate) progress = -1;
         try
         {
             listener = new UdpClient(new IPEndPoint(IPAddress.Any, Port));
@@ -39,7 +40,12 @@ public class FileTransferServer : MonoBehaviour
             // sockets are handed to their threads here, so a later OnDisable can't leave a thread without one
             var socket = listener.Client;
             int ownQueryPort = ((IPEndPoint)Queries().Client.LocalEndPoint).Port;
-            Background(() => AnswerQueries(socket, ownQueryPort));
+            var answer = Encoding.ASCII.GetBytes(Answer);
+            // a server does not answer its own search
+            Background(() => Receive(socket, (message, from) =>
+            {
+                if (message == Query && ((IPEndPoint)from).Port != ownQueryPort) socket.SendTo(answer, from);
+            }));
             Background(ServeFiles);
         }
         catch (SocketException)
@@ -58,6 +64,8 @@ public class FileTransferServer : MonoBehaviour
         listener?.Dispose();
         files?.Stop();
         AbortDownloadInProgress();
+        // cleared here, not on enabling: a search sent before this enables may already be answered
+        lock (gate) servers.Clear();
     }
 
     void Update()
@@ -155,13 +163,20 @@ public class FileTransferServer : MonoBehaviour
         if (queries != null) return queries;
         queries = new UdpClient(new IPEndPoint(IPAddress.Any, 0)) { EnableBroadcast = true };
         var socket = queries.Client;
-        Background(() => ReceiveAnswers(socket));
+        Background(() => Receive(socket, (message, from) =>
+        {
+            if (message != Answer) return;
+            var address = ((IPEndPoint)from).Address.ToString();
+            lock (gate)
+                if (!servers.Contains(address)) servers.Add(address);
+        }));
         return queries;
     }
 
     static void Background(Action work) => new Thread(() => work()) { IsBackground = true }.Start();
 
-    void ReceiveAnswers(Socket socket)
+    // Hands each datagram to handle until the socket is closed.
+    static void Receive(Socket socket, Action<string, EndPoint> handle)
     {
         var buffer = new byte[64];
         try
@@ -170,27 +185,7 @@ public class FileTransferServer : MonoBehaviour
             {
                 EndPoint from = new IPEndPoint(IPAddress.Any, 0);
                 int length = socket.ReceiveFrom(buffer, ref from);
-                if (Encoding.ASCII.GetString(buffer, 0, length) != Answer) continue;
-                var address = ((IPEndPoint)from).Address.ToString();
-                lock (gate)
-                    if (!servers.Contains(address)) servers.Add(address);
-            }
-        }
-        catch (Exception e) when (e is SocketException || e is ObjectDisposedException) { }
-    }
-
-    void AnswerQueries(Socket socket, int ownQueryPort)
-    {
-        var answer = Encoding.ASCII.GetBytes(Answer);
-        var buffer = new byte[64];
-        try
-        {
-            while (true)
-            {
-                EndPoint from = new IPEndPoint(IPAddress.Any, 0);
-                int length = socket.ReceiveFrom(buffer, ref from);
-                // a server does not answer its own search
-                if (Encoding.ASCII.GetString(buffer, 0, length) == Query && ((IPEndPoint)from).Port != ownQueryPort) socket.SendTo(answer, from);
+                handle(Encoding.ASCII.GetString(buffer, 0, length), from);
             }
         }
         catch (Exception e) when (e is SocketException || e is ObjectDisposedException) { }

@@ -87,16 +87,7 @@ public class SoundFXRef
         player.transform.position = position;
         source.clip = clip ?? AudioClip.Create(name, AudioSource.OutputRate, 1, AudioSource.OutputRate, false);
         source.volume = volume;
-        source.pitch = pitch;
-        if (delay <= 0) source.Play();
-        else player.AddComponent<DelayedPlay>().Begin(source, delay);
-    }
-
-    class DelayedPlay : MonoBehaviour
-    {
-        AudioSource source; float wait;
-        public void Begin(AudioSource s, float delay) { source = s; wait = delay; }
-        void Update() { if ((wait -= Time.deltaTime) <= 0) { source.Play(); Destroy(this); } }
+        source.Play();
     }
 }
 

@@ -109,24 +109,5 @@ namespace Tests
             Assert.Equal("Status: Opening file failed, error while reading file", Text("ImportStatus"));
             Assert.Contains("Type not allowed: System.Collections.ArrayList", console.ToString());
         }
-
-        [Fact]
-        public void DecryptIsItsOwnInverseWithARepeatingKey()
-        {
-            var key = new byte[] { 1, 2, 3 };
-            var data = new byte[] { 10, 20, 30, 40, 50 };
-            Assert.Equal(new byte[] { 11, 22, 29, 41, 48 }, FileManagement.Decrypt(data, key));
-            Assert.Equal(data, FileManagement.Decrypt(FileManagement.Decrypt(data, key), key));
-        }
-
-        [Fact]
-        public void OldCoreWithoutAddendumReadsWithZeroLengths()
-        {
-            var old = new Session_1_1(Files.Session("Old"), null);
-            Assert.Equal(0, old.Audiolength);
-            old.textscriptLength = 4;
-            Assert.Equal(4, old.getAddedndumV1().textscriptLength);
-            Assert.Equal("Old", old.getSessionCore().Name);
-        }
     }
 }

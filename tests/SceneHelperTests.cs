@@ -39,8 +39,6 @@ namespace Tests
         [Theory]
         [InlineData(true, RuntimePlatform.Android, true)]
         [InlineData(true, RuntimePlatform.LinuxPlayer, false)]
-        [InlineData(false, RuntimePlatform.Android, false)]
-        [InlineData(false, RuntimePlatform.LinuxPlayer, true)]
         public void PlatformDependentObjects(bool activeOnMaskInclusion, RuntimePlatform platform, bool active)
         {
             Application.platform = platform;

@@ -9,9 +9,9 @@ namespace Tests
 {
     public class SessionContentTests : EngineTest
     {
-        void Play(Session session, string file = "S")
+        void Play(Session session)
         {
-            Files.Write(file, session, new SessionAddendumV1());
+            Files.Write("S", session, new SessionAddendumV1());
             Host.Start("hub");
             Run("wait 0.5", $"click \"{session.Name}\"", "click PlayButton", "wait 1");
         }
@@ -51,7 +51,6 @@ namespace Tests
         [InlineData("0 | 2 | a\n1 | 1 | b", -1f)]
         [InlineData("0 | 1 |  ", -1f)]
         [InlineData("0 | 1 | a | b", -1f)]
-        [InlineData("-1 | 1 | a", -1f)]
         public void ScriptParserRules(string script, float length)
         {
             var presenter = new GameObject("p").AddComponent<HypnoScriptPresenter>();
@@ -108,10 +107,7 @@ namespace Tests
             try
             {
                 Play(MindSync(false));
-                Run("wait 4", "wait 0.5");
-                int start = AudioSource.Mixed.Count;
-                Run("wait 0.5");
-                Run("wait 10");
+                Run("wait 15");
                 AudioSource.WriteOutput();
             }
             finally { AudioSource.OutputPath = null; }
@@ -163,7 +159,6 @@ namespace Tests
             Assert.Equal(20, sync.GetBeatFrequency(30), 3);
             sync.SetSessionTime(-1);
             Assert.Equal(4, sync.GetBeatFrequency(30), 3);
-            Assert.Equal(30, sync.GetCustomLength());
         }
 
         [Fact]

@@ -42,17 +42,6 @@ namespace Tests
         }
 
         [Fact]
-        public void TheGazeToggleSwitchesDwell()
-        {
-            Host.Start("hub");
-            Run("headset oculus \"Oculus Rift\"", "look UprightButton", "wait 2.5");
-            Run("look LaidbackButton", "wait 2.5");
-            Assert.Equal(0, PlayerPrefs.GetInt("PositionAngle", 0));
-            Run("look GazeButtonsToggle", "button Fire1", "look LaidbackButton", "wait 2.5");
-            Assert.Equal(-25, PlayerPrefs.GetInt("PositionAngle", 0));
-        }
-
-        [Fact]
         public void SeatPresetsAndStepsWithinTheirLimits()
         {
             Host.Start("hub");

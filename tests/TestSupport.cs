@@ -87,8 +87,9 @@ namespace Tests
         }
 
         /// <summary>A mono 16-bit WAV of a sine tone.</summary>
-        public static void Wav(string path, float seconds, float frequency, int rate = 22050)
+        public static void Wav(string path, float seconds, float frequency)
         {
+            const int rate = 22050;
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             int n = (int)(seconds * rate);
             using var w = new BinaryWriter(File.Create(path));

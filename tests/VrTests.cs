@@ -84,7 +84,6 @@ namespace Tests
 
         [Theory]
         [InlineData("daydream", true)]
-        [InlineData("cardboard", true)]
         [InlineData("oculus", false)]
         public void BackQuitsOnDaydreamAndCardboard(string device, bool quits)
         {

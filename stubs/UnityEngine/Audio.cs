@@ -37,7 +37,7 @@ namespace UnityEngine
         static double pendingFrames;
 
         public AudioClip clip;
-        public float volume = 1f, pitch = 1f;
+        public float volume = 1f;
         public bool isPlaying { get; private set; }
         public float time { get; set; }
 

@@ -101,11 +101,11 @@ namespace UnityEngine
         public T GetComponent<T>() where T : class => components.OfType<T>().FirstOrDefault(c => !(c as Component).destroyed);
         public T[] GetComponents<T>() where T : class => components.OfType<T>().Where(c => !(c as Component).destroyed).ToArray();
         public T GetComponentInChildren<T>() where T : class => GetComponentsInChildren<T>().FirstOrDefault();
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) where T : class
+        public T[] GetComponentsInChildren<T>() where T : class
         {
             var result = new List<T>();
             foreach (var go in Engine.Subtree(this))
-                if (includeInactive || go.activeInHierarchy || go == this) result.AddRange(go.GetComponents<T>());
+                if (go.activeInHierarchy || go == this) result.AddRange(go.GetComponents<T>());
             return result.ToArray();
         }
     }
