@@ -96,10 +96,9 @@ public class SessionManager : MonoBehaviour {
         }
 
         var mindsyncSettings = session.mindSyncSettings;
-        if (mindsyncSettings != null && (mindsyncSettings.UseBinauralBeats || mindsyncSettings.UseSlowStrobe)) {
-            MindSyncManager.InitFromFileSettings(mindsyncSettings);
-        }
-        else {
+        // the settings carry CustomLength, which sets the session's length whether or not tones or strobe run
+        MindSyncManager.InitFromFileSettings(mindsyncSettings);
+        if (mindsyncSettings == null || !(mindsyncSettings.UseBinauralBeats || mindsyncSettings.UseSlowStrobe)) {
             MindSyncManager.gameObject.SetActive(false);
         }
 

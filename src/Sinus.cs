@@ -64,9 +64,9 @@ public class Sinus : MonoBehaviour
             data[i + 1] = (float)(testGain * System.Math.Sin(phaseRight));
 
             if (phaseLeft > 2.0 * System.Math.PI)
-                phaseLeft = 0.0;
+                phaseLeft -= 2.0 * System.Math.PI;
             if (phaseRight > 2.0 * System.Math.PI)
-                phaseRight = 0.0;
+                phaseRight -= 2.0 * System.Math.PI;
 
 
 

@@ -57,9 +57,8 @@ namespace Tests
         public void SessionLengthIsAudioElseScriptElseCustomLengthElse600()
         {
             Files.Write("Script", Files.Session("Script", "0 | 2 | a\n3 | 4 | b", 30), new SessionAddendumV1());
-            var custom = Files.Session("Custom", customLength: 9);
-            custom.mindSyncSettings.UseSlowStrobe = true;
-            Files.Write("Custom", custom, new SessionAddendumV1());
+            // CustomLength without beats or strobe
+            Files.Write("Custom", Files.Session("Custom", customLength: 9), new SessionAddendumV1());
             Files.Write("Bare", Files.Session("Bare"), new SessionAddendumV1());
             foreach (var (title, seconds) in new[] { ("Script", 7f), ("Custom", 9f), ("Bare", 600f) })
             {

@@ -90,38 +90,66 @@ namespace Tests
             return (float)Math.Sqrt(s1 * s1 + s2 * s2 - k * s1 * s2) / (samples.Length / 2);
         }
 
-        static Session MindSync(bool strobe)
+        static Session MindSync(bool strobe, float baseFrequency = 200, float wake = 20)
         {
             var session = Files.Session("S", customLength: 30);
             var m = session.mindSyncSettings;
             m.UseBinauralBeats = true; m.UseSlowStrobe = strobe;
-            m.BinauralBaseFrequency = 200; m.WakeFrequency = 20; m.TranceFrequency = 4; m.BringDownTime = 8; m.WakeUpTime = 4;
+            m.BinauralBaseFrequency = baseFrequency; m.WakeFrequency = wake; m.TranceFrequency = 4; m.BringDownTime = 8; m.WakeUpTime = 4;
             return session;
         }
 
-        [Fact]
-        public void MindSyncWritesTheTwoTonesAndMovesTheBeatFromWakeToTrance()
+        /// <summary>Plays the session for 15 s and reads back what was written to UNITY_AUDIO_OUT, from the first sound on.</summary>
+        float[] Recorded(Session session)
         {
             var wav = Path.Combine(Data, "out.wav");
             AudioSource.OutputPath = wav;
             try
             {
-                Play(MindSync(false));
+                Play(session);
                 Run("wait 15");
                 AudioSource.WriteOutput();
             }
             finally { AudioSource.OutputPath = null; }
             var bytes = File.ReadAllBytes(wav);
             var samples = Enumerable.Range(0, (bytes.Length - 44) / 2).Select(i => BitConverter.ToInt16(bytes, 44 + 2 * i) / 32768f).ToArray();
+            return samples.Skip(Array.FindIndex(samples, v => Math.Abs(v) > 1e-3) / 2 * 2).ToArray();
+        }
+
+        [Fact]
+        public void MindSyncWritesTheTwoTonesAndMovesTheBeatFromWakeToTrance()
+        {
+            var samples = Recorded(MindSync(false));
             float[] Window(float from) => samples.Skip((int)(from * 48000) * 2).Take(48000).ToArray();
-            var first = samples.Select((v, i) => (v, i)).First(p => Math.Abs(p.v) > 1e-3).i / 2 / 48000f;
-            var early = Window(first);
+            var early = Window(0);
             Assert.True(Strength(early, 0, 190.4) > 5 * Strength(early, 0, 198), "left is base - beat/2");
             Assert.True(Strength(early, 1, 209.6) > 5 * Strength(early, 1, 202), "right is base + beat/2");
-            var trance = Window(first + 9);
+            var trance = Window(9);
             Assert.True(Strength(trance, 0, 198) > 5 * Strength(trance, 0, 190.4));
             Assert.True(Strength(trance, 1, 202) > 5 * Strength(trance, 1, 209.6));
             Assert.False(Find<CanvasGroup>("Strobe").alpha > 0);
+        }
+
+        /// <summary>A channel's frequency from its rising zero crossings, interpolated between samples.</summary>
+        static double Pitch(float[] samples, int channel)
+        {
+            double firstCrossing = -1, lastCrossing = 0;
+            int crossings = 0;
+            for (int i = channel + 2; i < samples.Length; i += 2)
+                if (samples[i - 2] < 0 && samples[i] >= 0)
+                {
+                    lastCrossing = i / 2 - samples[i] / (double)(samples[i] - samples[i - 2]);
+                    if (crossings++ == 0) firstCrossing = lastCrossing;
+                }
+            return (crossings - 1) / (lastCrossing - firstCrossing) * AudioSource.OutputRate;
+        }
+
+        [Fact]
+        public void TheTwoTonesPlayTheirExactPitch()
+        {
+            var samples = Recorded(MindSync(false, 300, 4)).Take(4 * 48000 * 2).ToArray();
+            Assert.Equal(298, Pitch(samples, 0), 0.3);
+            Assert.Equal(302, Pitch(samples, 1), 0.3);
         }
 
         [Fact]
