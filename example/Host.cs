@@ -60,6 +60,7 @@ namespace Example
                         new Vector3(F(args[1]), F(args[2]), F(args[3])), Quaternion.identity);
                     Engine.Frame(FrameTime);
                     break;
+                case "magnet": CardboardMagnetSensor.Trigger(); Engine.Frame(FrameTime); break;
                 case "show": Show(args.Length > 0 ? args[0] : null); return;
                 case "quit": Application.Quit(); return;
                 default: output.WriteLine("unknown command: " + words[0]); return;
@@ -158,8 +159,6 @@ namespace Example
             XRDevice.model = model;
             var manager = UnityEngine.Object.FindObjectOfType<TorradorVrManager>();
             manager?.UpdateVrPlatform();
-            // the hub shows the controllers of the platform it runs on
-            manager?.ShowControllers(true);
             Engine.Frame(FrameTime);
             if (manager != null) output.WriteLine("platform: " + manager.CurrentVrPlatform + " controller: " + manager.GetControllerType());
         }

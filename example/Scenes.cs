@@ -194,11 +194,12 @@ namespace Example
             var canvas = Go("Canvas", root.transform);
             var fader = Fader(canvas.transform);
 
+            // the root stands at the head, the spirals in front of it
             var spiralRoot = Go("Spirals", root.transform);
-            spiralRoot.transform.localPosition = new Vector3(0, 0, 5);
             foreach (var name in SpiralNames)
             {
                 var spiral = Go(name, spiralRoot.transform, false);
+                spiral.transform.localPosition = new Vector3(0, 0, 5);
                 spiral.Add<MeshRenderer>();
                 if (name == "Tunnel") spiral.Add<SimpleTextureRotator>().rotation = new Vector2(0.1f, 0.5f);
                 else spiral.Add<SimpleRotator>().rotation = new Vector3(0, 0, name == "Classic" ? 90 : -45);
@@ -210,8 +211,9 @@ namespace Example
             if (embedded) root.Add<QuitSessionOnAnyInput>();
             else root.Add<RealignOnButtonPress>().positionManager = fx;
 
+            // in the stand-alone session any input already leaves it
             var exit = root.Add<QuitSessionOnEscape>();
-            exit.checkInput = true;
+            exit.checkInput = !embedded;
 
             var audio = Go("SessionAudio", root.transform).Add<AudioSource>();
             var script = Go("Script", canvas.transform).Add<HypnoScriptPresenter>();

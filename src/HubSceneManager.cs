@@ -7,6 +7,12 @@ public class HubSceneManager : MonoBehaviour
 {
     public string PlayerSceneName = "player";
 
+    void Start()
+    {
+        // the hub shows the controllers of the platform it runs on
+        FindObjectOfType<TorradorVrManager>().ShowControllers(true);
+    }
+
     public void LoadPlayer(string fileName)
     {
         TorradorSceneManager.GetInstance().TransitionTo(PlayerSceneName,

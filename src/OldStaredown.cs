@@ -25,6 +25,8 @@ public class OldStaredown : MonoBehaviour
 
     private void Update()
     {
+        // read every frame, whatever is gazed at
+        var fire = FireInput();
         RaycastHit raycastHit;
         if (Physics.Raycast(new Ray(transform.position, transform.forward), out raycastHit, MaxDistance, LayerMask))
         {
@@ -43,10 +45,11 @@ public class OldStaredown : MonoBehaviour
                         {
                             currentVrGuiObject.Activate();
                             currentVrObjectAlreadyActivated = true;
+                            OnDwellActivated();
                         }
                     }
 
-                    if (Input.GetButtonDown("Fire1"))
+                    if (fire)
                     {
                         currentVrGuiObject.Activate();
                         currentVrObjectAlreadyActivated = true;
@@ -78,6 +81,15 @@ public class OldStaredown : MonoBehaviour
             clearCurrentGuiObject();
             Pointer.localPosition = new Vector3(0, 0, MaxDistance);
         }
+    }
+
+    protected virtual bool FireInput()
+    {
+        return Input.GetButtonDown("Fire1");
+    }
+
+    protected virtual void OnDwellActivated()
+    {
     }
 
     private void clearCurrentGuiObject()

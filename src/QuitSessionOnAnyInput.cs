@@ -13,6 +13,11 @@ public class QuitSessionOnAnyInput : MonoBehaviour
 		}
 	}
 
+	void OnDestroy()
+	{
+		CardboardMagnetSensor.OnCardboardTrigger -= OnCardBoardTrigger;
+	}
+
 	void OnCardBoardTrigger()
 	{
 		QuitSession();

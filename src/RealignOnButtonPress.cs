@@ -14,6 +14,11 @@ public class RealignOnButtonPress : MonoBehaviour
         }
     }
 
+    void OnDestroy()
+    {
+        CardboardMagnetSensor.OnCardboardTrigger -= OnCardBoardTrigger;
+    }
+
     void OnCardBoardTrigger()
     {
         Realign();

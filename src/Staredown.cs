@@ -1,14 +1,36 @@
 using UnityEngine;
 
 /// <summary>
-/// The gaze pointer: OldStaredown's dwell and Fire1 activation, moved between the camera and a
+/// The gaze pointer: OldStaredown's dwell, and activation by the VR manager's fire input (which
+/// also makes the hand whose trigger was released the main hand), moved between the camera and a
 /// hand, switched off and on, and without dwell when the "GazeButtons" preference is off.
 /// </summary>
 public class Staredown : OldStaredown, iSettingsDependency
 {
+    private TorradorVrManager vrManager;
+
     void Awake()
     {
         ReloadPlayerSettings();
+    }
+
+    private TorradorVrManager VrManager()
+    {
+        if (vrManager == null)
+        {
+            vrManager = FindObjectOfType<TorradorVrManager>();
+        }
+        return vrManager;
+    }
+
+    protected override bool FireInput()
+    {
+        return VrManager().GetInput(TorradorVrManager.UnifiedInput.FIRE);
+    }
+
+    protected override void OnDwellActivated()
+    {
+        VrManager().OnStareDownStart();
     }
 
     public void SetNewParent(Transform newParent, bool isHand)

@@ -96,12 +96,16 @@ namespace Tests
             Assert.Equal("hub", Engine.ActiveScene);
             Run("wait 0.5", "click \"Embedded session\"", "click PlayButton", "wait 1");
             Assert.Equal("embedded", Engine.ActiveScene);
-            Run("key Space", "wait 0.1");
+            int HubLoads() => Output.ToString().Split("scene: hub").Length;
+            var loads = HubLoads();
+            Run("key Escape", "wait 1");
             Assert.Equal("hub", Engine.ActiveScene);
-            Run("wait 0.5", "click \"Embedded session\"", "click PlayButton", "wait 1");
-            CardboardMagnetSensor.Trigger();
-            Run("wait 0.1");
+            Assert.Equal(loads + 1, HubLoads());
+            Run("wait 0.5", "click \"Embedded session\"", "click PlayButton", "wait 1", "magnet");
             Assert.Equal("hub", Engine.ActiveScene);
+            // the left sessions no longer listen to the magnet
+            Run("wait 0.5", "click S", "click PlayButton", "wait 1", "magnet", "wait 1");
+            Assert.Equal("player", Engine.ActiveScene);
         }
 
         [Fact]

@@ -73,8 +73,8 @@ namespace Tests
             Run("key Space");
             Assert.Equal(40, spirals.eulerAngles.y, 2);
             head.rotation = Quaternion.Euler(0, 70, 0);
-            CardboardMagnetSensor.Trigger();
-            Assert.Equal(70, spirals.eulerAngles.y, 2);
+            Run("magnet");
+            Assert.Equal(0, Vector3.Distance(head.position + 5 * head.forward, Obj("Classic").transform.position), 3);
             PlayerPrefs.SetInt("LockSpiralToHead", 1);
             Run("key Escape", "wait 2", "click S", "click PlayButton", "wait 1");
             Camera.main.transform.rotation = Quaternion.Euler(10, -30, 0);

@@ -30,24 +30,41 @@ namespace Tests
             Assert.Contains($"platform: {platform} controller: {controller}", Output.ToString());
         }
 
+        /// <summary>As on a real headset, the device is there during the splash, before the hub starts.</summary>
+        void StartWithHeadset(string model)
+        {
+            Host.Start("splash");
+            Run($"headset oculus \"{model}\"", "wait 4");
+            Assert.Equal("hub", Engine.ActiveScene);
+        }
+
         [Fact]
         public void HandsShowWhenMovedFadeWhenStillAndTheLastTriggerReleasedLeads()
         {
             Host.Start("hub");
             Run("hand right 0 1 0", "wait 0.5");
             Assert.False(Shown("RightHand"));
-            Run("headset oculus \"Oculus Rift\"", "hand right 0.3 1 0", "hand left -0.3 1 0");
+            StartWithHeadset("Oculus Rift");
+            Run("hand right 0.3 1 0", "hand left -0.3 1 0");
             Assert.True(Shown("RightHand") && Shown("LeftHand"));
             Assert.Equal("RightHand", Obj("Gazer").transform.parent.gameObject.name);
-            Run("axis Oculus_TriggerLeft 1", "axis Oculus_TriggerLeft 0.5");
-            Assert.False(Manager.GetInput(TorradorVrManager.UnifiedInput.FIRE));
-            Run("axis Oculus_TriggerLeft 0.2");
-            Assert.True(Manager.GetInput(TorradorVrManager.UnifiedInput.ANY));
+            Run("axis Oculus_TriggerLeft 1", "axis Oculus_TriggerLeft 0.2", "wait 0.1");
             Assert.Equal("LeftHand", Obj("Gazer").transform.parent.gameObject.name);
             Run("wait 4.5", "hand right 0 1.5 0", "wait 1");
             Assert.False(Shown("LeftHand"));
             Assert.True(Shown("RightHand"));
             Assert.Equal("RightHand", Obj("Gazer").transform.parent.gameObject.name);
+            Run("click \"Embedded session\"", "click PlayButton", "wait 1", "magnet", "wait 1", "hand right 0.3 1.5 0");
+            Assert.Equal("hub", Engine.ActiveScene);
+            Assert.True(Shown("RightHand"));
+        }
+
+        [Fact]
+        public void TheReleasedTriggerPressesTheGazedButton()
+        {
+            StartWithHeadset("Oculus Quest");
+            Run("look LaidbackButton", "axis Oculus_TriggerRight 1", "axis Oculus_TriggerRight 0", "wait 0.1");
+            Assert.Equal(-25, PlayerPrefs.GetInt("PositionAngle", 0));
         }
 
         class InputProbe : MonoBehaviour
