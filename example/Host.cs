@@ -113,15 +113,16 @@ namespace Example
         {
             var list = Engine.AllObjects.Where(g => g.activeInHierarchy).Select(g => g.GetComponent<ListViewIcons>())
                 .FirstOrDefault(l => l != null && l.DataSource.Any(i => i.Name == name));
+            // the handlers run through the engine's guard: what they throw is logged and the program goes on
             if (list != null)
             {
-                list.Select(list.DataSource.FindIndex(i => i.Name == name));
+                Engine.Guard(() => list.Select(list.DataSource.FindIndex(i => i.Name == name)));
                 return;
             }
             var go = Find(name);
-            if (go.GetComponent<iVrGui>() is { } gui) gui.Activate();
-            else if (go.GetComponent<Button>() is { } button) { if (button.interactable) button.onClick.Invoke(); }
-            else if (go.GetComponent<Toggle>() is { } toggle) { if (toggle.interactable) toggle.isOn = !toggle.isOn; }
+            if (go.GetComponent<iVrGui>() is { } gui) Engine.Guard(gui.Activate);
+            else if (go.GetComponent<Button>() is { } button) { if (button.interactable) Engine.Guard(button.onClick.Invoke); }
+            else if (go.GetComponent<Toggle>() is { } toggle) { if (toggle.interactable) Engine.Guard(() => toggle.isOn = !toggle.isOn); }
             else throw new ArgumentException(go.name + " is not clickable");
         }
 

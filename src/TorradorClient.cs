@@ -162,6 +162,21 @@ public static class TorradorFileHandler
             System.IO.Directory.CreateDirectory(path);
         }
 
+        // a session under the name of one already there replaces its folder whole, once the new archive opens
+        try
+        {
+            System.IO.Compression.ZipFile.OpenRead(sourcefile).Dispose();
+            var sessionFolder = path + "/" + System.IO.Path.GetFileNameWithoutExtension(sourcefile);
+            if (System.IO.Directory.Exists(sessionFolder))
+            {
+                System.IO.Directory.Delete(sessionFolder, true);
+            }
+        }
+        catch (Exception)
+        {
+            return false;
+        }
+
         var unziplzip = new int[1];
         var returnCode = lzip.decompress_File(sourcefile, path, unziplzip);
         Debug.Log("Tried to unzip session to " + path + "/");

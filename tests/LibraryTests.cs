@@ -97,6 +97,23 @@ namespace Tests
         }
 
         [Fact]
+        public void AnImportUnderAnExistingNameReplacesItsFolderOnceTheArchiveOpens()
+        {
+            Files.Write("X", Files.Session("Old"), new SessionAddendumV1());
+            var pictures = Path.Combine(Files.Sessions, "X", "sublimpics");
+            Files.Png(Path.Combine(pictures, "old.png"), 2, 2);
+            Directory.CreateDirectory(Path.Combine(Data, "damaged"));
+            File.WriteAllText(Path.Combine(Data, "damaged", "X.torrador"), "not a zip");
+            Files.Zip(Path.Combine(Data, "X.torrador"), ("X.mmmcore", Files.Serialized(Files.Session("New"), new SessionAddendumV1())),
+                ("X/sublimpics/new.png", new Texture2D(2, 2).EncodeToPNG()));
+            Host.Start("hub");
+            Run("click ImportButton", $"pick {Data}/damaged/X.torrador");
+            Assert.True(File.Exists(Path.Combine(pictures, "old.png")));
+            Run("click ImportButton", $"pick {Data}/X.torrador");
+            Assert.Equal(new[] { "new.png" }, Directory.GetFiles(pictures).Select(Path.GetFileName));
+        }
+
+        [Fact]
         public void ImportRefusesTypesOutsideTheSessionData()
         {
             Files.Zip(Path.Combine(Data, "Evil.torrador"), ("Evil.mmmcore", Files.Serialized(new System.Collections.ArrayList { 1 })), ("Evil/", null));

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using TMPro;
 using UnityEngine;
@@ -53,6 +54,19 @@ namespace Tests
             Assert.True(File.Exists(Path.Combine(sessions, "TransmittableSession", "tone.wav")));
             Assert.True(File.Exists(Path.Combine(sessions, "TransmittableSession", "sublimpics", "p.png")));
             Assert.False(File.Exists(Path.Combine(ClientData, "TransmittableSession.torrador")));
+
+            // a second session from the same window replaces the first, with exactly its own pictures
+            Application.persistentDataPath = Data;
+            Files.Png(Path.Combine(Data, "in", "q.png"), 4, 4);
+            Run("click p.png", "click DeletePictureButton", $"pick {Data}/in/q.png", "click AddPicturesButton", "type Title Second", "click SendButton");
+            Assert.Equal("ready for transmission ...", Find<TextMeshProUGUI>("TransmissionStatus").text);
+            Application.persistentDataPath = ClientData;
+            client.gameObject.SetActive(false);
+            client.gameObject.SetActive(true);
+            Until(() => client.StatusText.text.Contains("successfully"));
+            Until(() => Find<TextMeshProUGUI>("TransmissionStatus").text == "Upload complete");
+            Assert.Equal("Second", Files.Read("TransmittableSession").Item1.Name);
+            Assert.Equal(new[] { "q.png" }, Directory.GetFiles(Path.Combine(sessions, "TransmittableSession", "sublimpics")).Select(Path.GetFileName));
         }
 
         [Fact]

@@ -54,7 +54,6 @@ namespace TorradorSessionmaker
             imageSubliminalSettings.SetSettings(model.ImageSubliminalsSettings);
             iconHandler.SetIcon(model.IconSprite);
             spiralChooser.SetSpiral(model.HypnoticEffect);
-            pictureSubliminals.UpdateList();
         }
 
         /// <summary>Fills the model from every field and panel.</summary>
@@ -89,6 +88,8 @@ namespace TorradorSessionmaker
                     else
                     {
                         ShowModel();
+                        // the working folder now holds the opened session's pictures
+                        pictureSubliminals.UpdateList();
                     }
                     iconHandler.SetInteractable(!finalized);
                 });
@@ -142,6 +143,7 @@ namespace TorradorSessionmaker
         public void OnClickLeave()
         {
             server.ShutDown();
+            Application.Quit();
         }
 
         public void UpdateNetworkStatus(string status)

@@ -76,12 +76,17 @@ namespace TorradorSessionmaker
                 Model.LoadSessionFromData((Session)formatter.Deserialize(stream));
             }
 
+            var sessionFolder = Path.Combine(Path.GetDirectoryName(path), Path.GetFileNameWithoutExtension(path));
+            // a session opened where it lies in the working folder is its own working copy
+            if (Path.GetFullPath(sessionFolder) == Path.GetFullPath(WorkingFolder))
+            {
+                return false;
+            }
             if (Directory.Exists(WorkingFolder))
             {
                 Directory.Delete(WorkingFolder, true);
             }
             Directory.CreateDirectory(WorkingFolder);
-            var sessionFolder = Path.Combine(Path.GetDirectoryName(path), Path.GetFileNameWithoutExtension(path));
             if (Directory.Exists(sessionFolder))
             {
                 foreach (var file in Directory.GetFiles(sessionFolder, "*", SearchOption.AllDirectories))

@@ -32,6 +32,8 @@ namespace OldSessionmaker
             this.mainView = mainView;
 
             fileTransferServer.gameObject.SetActive(true);
+            // a new serving shows its state from the start
+            lastProgress = -10;
 
             string[] ipParts;
 

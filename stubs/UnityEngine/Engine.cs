@@ -176,7 +176,8 @@ namespace UnityEngine
             return methods[(type, name)] = m;
         }
 
-        internal static void Guard(Action a)
+        /// <summary>Runs a, and logs what it throws, as Unity does for a script's callbacks.</summary>
+        public static void Guard(Action a)
         {
             try { a(); }
             catch (Exception e)

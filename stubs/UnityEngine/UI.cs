@@ -48,7 +48,8 @@ namespace UnityEngine.UI
     {
         public Sprite sprite;
         public bool fillCenter = true;
-        internal override string Describe() => $"color {color} sprite {sprite?.name} size {rectTransform.sizeDelta}";
+        internal override string Describe() =>
+            $"color {color} sprite {sprite?.name} texture {(sprite == null ? "none" : sprite.texture.width + "x" + sprite.texture.height)} size {rectTransform.sizeDelta}";
     }
 
     public class Text : Graphic
@@ -90,6 +91,7 @@ namespace TMPro
     public class TMP_Text : Graphic
     {
         public string text = "";
+        internal override string Describe() => "text \"" + text + "\" color " + color;
     }
 
     public class TextMeshProUGUI : TMP_Text { }
