@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 
 /// <summary>
-/// Changes scenes behind the scene's ScreenFader: fade out, load, fade the new scene in.
+/// Changes scenes behind the scene's ScreenFader: fade out, load; the new scene's fader fades it in.
 /// </summary>
 public class TorradorSceneManager : MonoBehaviour
 {
