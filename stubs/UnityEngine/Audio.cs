@@ -49,8 +49,6 @@ namespace UnityEngine
 
         /// <summary>The file the mix goes to (UNITY_AUDIO_OUT), or null.</summary>
         public static string OutputPath { get; set; } = Environment.GetEnvironmentVariable("UNITY_AUDIO_OUT");
-        /// <summary>Everything mixed so far, interleaved stereo at 48 kHz.</summary>
-        public static IReadOnlyList<float> Mixed => mix;
 
         internal static void Reset() { mix.Clear(); pendingFrames = 0; }
 
