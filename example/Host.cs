@@ -56,8 +56,9 @@ namespace Example
                 case "pick": Pick(args); Engine.Frame(FrameTime); break;
                 case "headset": Headset(args[0], args.Length > 1 ? string.Join(" ", args.Skip(1)) : ""); break;
                 case "hand":
-                    InputTracking.SetNode(args[0] == "left" ? XRNode.LeftHand : XRNode.RightHand,
-                        new Vector3(F(args[1]), F(args[2]), F(args[3])), Quaternion.identity);
+                    var node = args[0] == "left" ? XRNode.LeftHand : XRNode.RightHand;
+                    if (args[1] == "lost") InputTracking.LoseNode(node);
+                    else InputTracking.SetNode(node, new Vector3(F(args[1]), F(args[2]), F(args[3])), Quaternion.identity);
                     Engine.Frame(FrameTime);
                     break;
                 case "magnet": CardboardMagnetSensor.Trigger(); Engine.Frame(FrameTime); break;

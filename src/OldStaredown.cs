@@ -54,6 +54,7 @@ public class OldStaredown : MonoBehaviour
                         currentVrGuiObject.Activate();
                         currentVrObjectAlreadyActivated = true;
                         gazeProgress = 0f;
+                        UpdateGazeProgressVisuals();
                     }
                 }
                 else

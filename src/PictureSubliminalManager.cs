@@ -128,6 +128,10 @@ public class PictureSubliminalManager : MonoBehaviour
             SpawnSublimanalPictures();
             running = true;
         }
+        else
+        {
+            running = false;
+        }
         yield return null;
     }
 

@@ -72,7 +72,8 @@ public class SessionAddendumV1
     public float textscriptLength;
 }
 
-/// <summary>A core with its addendum; a core read without one gets an empty addendum.</summary>
+/// <summary>A core with its addendum; a core read without one gets an empty addendum, and an old core
+/// without mind-sync settings gets them all off (CustomLength 0), as the Sessionmaker writes them.</summary>
 public class Session_1_1
 {
     private readonly Session core;
@@ -82,6 +83,10 @@ public class Session_1_1
     {
         this.core = core;
         this.addendum = addendum ?? new SessionAddendumV1();
+        if (core.mindSyncSettings == null)
+        {
+            core.mindSyncSettings = new Session.MindSyncSettings();
+        }
     }
 
     public Session getSessionCore() { return core; }

@@ -74,7 +74,8 @@ public class SessionInfoPresenter : MonoBehaviour {
             basePath + "/" + Path.GetFileNameWithoutExtension(sessionFilePath) + "/";
 
         var formatter = new BinaryFormatter();
-        var stream = File.Open(sessionFilePath, FileMode.Open);
+        formatter.Binder = new TorradorFileHandler.SessionTypeBinder();
+        using var stream = File.Open(sessionFilePath, FileMode.Open);
 
         var myLoadedSession = (Session) formatter.Deserialize(stream);
 

@@ -73,6 +73,7 @@ public class SessionListHandler : MonoBehaviour {
             var completeName = basePath + "/" + name;
             try {
                 var formatter = new BinaryFormatter();
+                formatter.Binder = new TorradorFileHandler.SessionTypeBinder();
                 var stream = File.Open(completeName, FileMode.Open);
 
                 Session_1_1 mySession = null;
@@ -81,7 +82,7 @@ public class SessionListHandler : MonoBehaviour {
                     try {
                         var myLoadedSession1 = (Session) formatter.Deserialize(stream);
 
-                        if (myLoadedSession1.formatVersion == 1) {
+                        if (myLoadedSession1.formatVersion == 1 && stream.Position < stream.Length) {
                             var myloadedSession2 = (SessionAddendumV1) formatter.Deserialize(stream);
                             mySession = new Session_1_1(myLoadedSession1, myloadedSession2);
                         }

@@ -61,6 +61,7 @@ public class SessionManager : MonoBehaviour {
         var sessionExtractedPath = path + "/" + Path.GetFileNameWithoutExtension(sessionFilePath) + "/";
 
         var formatter = new BinaryFormatter();
+        formatter.Binder = new TorradorFileHandler.SessionTypeBinder();
         var stream = File.Open(sessionFilePath, FileMode.Open);
 
         Session_1_1 myLoadedSession = null;
@@ -68,7 +69,7 @@ public class SessionManager : MonoBehaviour {
         try {
             mySession = (Session) formatter.Deserialize(stream);
 
-            if (mySession.formatVersion == 1) {
+            if (mySession.formatVersion == 1 && stream.Position < stream.Length) {
             var myLoadedSessionAddendum = (SessionAddendumV1) formatter.Deserialize(stream);
                 myLoadedSession = new Session_1_1(mySession, myLoadedSessionAddendum);
             }

@@ -128,10 +128,10 @@ public class SettingsUiManager : MonoBehaviour
     public void AdjustPositionUp()
     {
         int prefVal = PlayerPrefs.GetInt(PositionAnglePrefString, 0);
-        // Subtracting tilts the seat upright-ward because lower angles lean further back; with
-        // finetune 5, -25 becomes -30.
-        prefVal -= PositionAngleFinetune;
-        // Clamp to [Min, Max]; with defaults -85 and 10, a stored -83 minus 5 stays at -85.
+        // Adding tilts the seat upright-ward because lower angles lean further back; with
+        // finetune 5, -25 becomes -20.
+        prefVal += PositionAngleFinetune;
+        // Clamp to [Min, Max]; with defaults -85 and 10, a stored 8 plus 5 stays at 10.
         prefVal = Mathf.Max(PositionAngleMin, Mathf.Min(PositionAngleMax, prefVal));
         PlayerPrefs.SetInt(PositionAnglePrefString, prefVal);
         SendSettingsEventToClass<PositionHandler>();
@@ -140,8 +140,8 @@ public class SettingsUiManager : MonoBehaviour
     public void AdjustPositionDown()
     {
         int prefVal = PlayerPrefs.GetInt(PositionAnglePrefString, 0);
-        // Adding moves toward Max; 8 plus 5 clamps to 10.
-        prefVal += PositionAngleFinetune;
+        // Subtracting moves toward Min; -83 minus 5 clamps to -85.
+        prefVal -= PositionAngleFinetune;
         prefVal = Mathf.Max(PositionAngleMin, Mathf.Min(PositionAngleMax, prefVal));
         PlayerPrefs.SetInt(PositionAnglePrefString, prefVal);
         SendSettingsEventToClass<PositionHandler>();

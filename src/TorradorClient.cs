@@ -112,7 +112,7 @@ public class TorradorClient : MonoBehaviour
                 var currentdownloadingFile = fileTransferServer.GetCurrentFile();
                 var fileProgress = fileTransferServer.GetCurrentPartialProgress();
                 Debug.Log("downloading file: " + fileProgress);
-                if (fileProgress > 99f)
+                if (fileProgress > 0.99f)
                 {
                     UpdateTransmissionStatus("Trying to download session ....");
                 }
@@ -201,7 +201,7 @@ public static class TorradorFileHandler
 
             var formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
             formatter.Binder = new SessionTypeBinder();
-            System.IO.FileStream fs = System.IO.File.Open(metaFilePath, System.IO.FileMode.Open);
+            using System.IO.FileStream fs = System.IO.File.Open(metaFilePath, System.IO.FileMode.Open);
             var session2 = (Session)formatter.Deserialize(fs);
             fs.Close();
 
@@ -238,7 +238,7 @@ public static class TorradorFileHandler
 
             var formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
             formatter.Binder = new SessionTypeBinder();
-            System.IO.FileStream fs = System.IO.File.Open(filepath, System.IO.FileMode.Open);
+            using System.IO.FileStream fs = System.IO.File.Open(filepath, System.IO.FileMode.Open);
             var meta = (FinalSessionDescription)formatter.Deserialize(fs);
             fs.Close();
 
@@ -282,7 +282,7 @@ public static class TorradorFileHandler
     }
 
     // Restricts deserialized types to the app's own data types and plain framework value and collection types.
-    private sealed class SessionTypeBinder : System.Runtime.Serialization.SerializationBinder
+    internal sealed class SessionTypeBinder : System.Runtime.Serialization.SerializationBinder
     {
         public override Type BindToType(string assemblyName, string typeName)
         {

@@ -269,8 +269,8 @@ public class TorradorVrManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Only hand nodes matter. Added or tracking acquired marks the hand as used, and removed or
-	/// lost marks it as unused.
+	/// Only hand nodes matter. Added or tracking acquired marks the hand as used and present, and
+	/// removed or lost marks it as unused and absent.
 	/// </summary>
 	private void InputTrackingOnNodeAdded(XRNodeState nodeState) {
 		switch (nodeState.nodeType) {
@@ -477,8 +477,8 @@ public class TorradorVrManager : MonoBehaviour
 		        if (node.tracked && node.TryGetPosition(out Vector3 leftPosition) && node.TryGetRotation(out Quaternion leftRotation)) {
 			        // The stored pose is only replaced on movement, so slow drift builds up
 			        // against the last stored pose until it exceeds 0.1 in position or 0.1 in
-			        // summed Euler angle difference. Presence is only ever restored by such
-			        // movement.
+			        // summed Euler angle difference. Apart from the tracking events, presence is
+			        // only restored by such movement.
 			        if (Vector3.Distance(leftPosition, leftHandPose.position) > 0.1f || Vector3.Distance(leftRotation.eulerAngles, leftHandPose.rotation.eulerAngles) > 0.1f) {
 				        /// Set the values for moved hand
 				        leftHandPose.position = leftPosition;
@@ -583,6 +583,7 @@ public class TorradorVrManager : MonoBehaviour
 	{
 		Debug.Log($"SetLeftControllerUsed: {newValue}");
         usingLeftController = newValue;
+        leftControllerPresent = newValue;
 		// Visibility is set before UpdateMainHand because that method reads IsVisible().
 		LeftRemote.SetVisibility(usingLeftController && controllersShouldBeVisible);
 
@@ -601,6 +602,7 @@ public class TorradorVrManager : MonoBehaviour
 	{
 		Debug.Log($"SetRightControllerUsed: {newValue}");
         usingRightController = newValue;
+        rightControllerPresent = newValue;
         RightRemote.SetVisibility(usingRightController && controllersShouldBeVisible);
 
         if (newValue && _vrPlatform == VrPlatform.DAYDREAM) {

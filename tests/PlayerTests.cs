@@ -1,4 +1,5 @@
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -59,7 +60,8 @@ namespace Tests
             Files.Write("Script", Files.Session("Script", "0 | 2 | a\n3 | 4 | b", 30), new SessionAddendumV1());
             // CustomLength without beats or strobe
             Files.Write("Custom", Files.Session("Custom", customLength: 9), new SessionAddendumV1());
-            Files.Write("Bare", Files.Session("Bare"), new SessionAddendumV1());
+            // a core without its addendum
+            Files.Write("Bare", Files.Session("Bare"));
             foreach (var (title, seconds) in new[] { ("Script", 7f), ("Custom", 9f), ("Bare", 600f) })
             {
                 Play(title);
@@ -75,6 +77,7 @@ namespace Tests
         {
             var old = Files.Session("Old", "0 | 1.5 | old");
             old.formatVersion = 0;
+            old.mindSyncSettings = null;
             Files.Write("Old", old);
             Play("Old");
             Run("wait 5");
@@ -92,6 +95,9 @@ namespace Tests
             Play("S");
             Run("key Escape", "wait 1.5");
             Assert.Equal("hub", Engine.ActiveScene);
+            // no magnet handler of the left scene stays behind
+            var magnet = (System.Delegate)typeof(CardboardMagnetSensor).GetField("OnCardboardTrigger", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Assert.All(magnet?.GetInvocationList() ?? new System.Delegate[0], handler => Assert.True((Object)handler.Target));
             Run("wait 0.5", "click S", "click PlayButton", "wait 1", "click LeaveButton", "wait 1.5");
             Assert.Equal("hub", Engine.ActiveScene);
             Run("wait 0.5", "click \"Embedded session\"", "click PlayButton", "wait 1");

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using OldSessionmaker;
@@ -55,6 +56,17 @@ namespace Tests
         }
 
         [Fact]
+        public void AutoAddedSecondsUseAPointInAnyCulture()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try { Run("type Script 0 | 2.5 | Hello\\n1 | World"); }
+            finally { CultureInfo.CurrentCulture = culture; }
+            Assert.Equal("0 | 2.5 | Hello\n2.5 | 1 | World", Field("Script"));
+            Assert.Equal("Length of Script: 3 seconds", Text("ScriptLength"));
+        }
+
+        [Fact]
         public void SubliminalSettingsMarkMinAboveMaxAndRoundTrip()
         {
             Run("type TextStayMin 3", "type TextStayMax 2");
@@ -85,7 +97,10 @@ namespace Tests
             Assert.Equal(new Vector2(200, 100), Find<Image>("Preview").rectTransform.sizeDelta);
             Run("click tall.png");
             Assert.Equal(new Vector2(50, 200), Find<Image>("Preview").rectTransform.sizeDelta);
+            var listed = list.DataSource.Select(d => d.Icon).ToArray();
             Run("click DeletePictureButton", "wait 0.2");
+            // the reload frees the old entries' pictures
+            Assert.All(listed, sprite => Assert.False(sprite || sprite.texture));
             Assert.Equal(new[] { "wide.png" }, Directory.GetFiles(Path.Combine(Data, "TransmittableSession", "sublimpics")).Select(Path.GetFileName));
             Assert.Equal(new[] { "wide.png" }, list.DataSource.Select(d => d.Name));
         }

@@ -49,12 +49,13 @@ namespace Tests
             float Tilt() => Mathf.Repeat(rig.localEulerAngles.x + 180, 360) - 180;
             Run("click BedButton");
             Assert.Equal(-75, Tilt(), 2);
-            Run("click UpButton", "click UpButton", "click UpButton");
+            Run("click DownButton", "click DownButton", "click DownButton");
             Assert.Equal(-85, PlayerPrefs.GetInt("PositionAngle"));
             Assert.Equal(-85, Tilt(), 2);
-            Run("click LaidbackButton", "click DownButton");
+            // Up leans the seat more upright
+            Run("click LaidbackButton", "click UpButton");
             Assert.Equal(-20, Tilt(), 2);
-            Run("click UprightButton", "click DownButton", "click DownButton", "click DownButton");
+            Run("click UprightButton", "click UpButton", "click UpButton", "click UpButton");
             Assert.Equal(10, PlayerPrefs.GetInt("PositionAngle"));
             Assert.Equal(10, Tilt(), 2);
         }

@@ -50,6 +50,11 @@ namespace Tests
             Assert.Equal("RightHand", Obj("Gazer").transform.parent.gameObject.name);
             Run("axis Oculus_TriggerLeft 1", "axis Oculus_TriggerLeft 0.2", "wait 0.1");
             Assert.Equal("LeftHand", Obj("Gazer").transform.parent.gameObject.name);
+            Run("hand left lost", "wait 0.1");
+            Assert.False(Shown("LeftHand"));
+            Assert.Equal("RightHand", Obj("Gazer").transform.parent.gameObject.name);
+            Run("hand left -0.3 1 0");
+            Assert.True(Shown("LeftHand"));
             Run("wait 4.5", "hand right 0 1.5 0", "wait 1");
             Assert.False(Shown("LeftHand"));
             Assert.True(Shown("RightHand"));

@@ -66,6 +66,7 @@ namespace TorradorSessionmaker
         public bool Open(string path)
         {
             var formatter = new BinaryFormatter();
+            formatter.Binder = new TorradorFileHandler.SessionTypeBinder();
             using (var stream = File.OpenRead(path))
             {
                 if (Path.GetExtension(path) == ".mmmfinal")

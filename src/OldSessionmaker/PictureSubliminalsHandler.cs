@@ -77,6 +77,15 @@ namespace OldSessionmaker
 
         public void UpdateList()
         {
+            // a load still running would add its entries to the new list too
+            StopAllCoroutines();
+            // the old entries' pictures are freed, the previewed one among them
+            foreach (var item in listViewIcons.DataSource)
+            {
+                Destroy(item.Icon.texture);
+                Destroy(item.Icon);
+            }
+            PreviewImage.gameObject.SetActive(false);
             listViewIcons.DataSource.Clear();
             StartCoroutine(LoadImagesCoroutine());
         }

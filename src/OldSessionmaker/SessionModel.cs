@@ -252,6 +252,12 @@ namespace OldSessionmaker
 
         private void LoadIconSprite(bool containsIconPng, byte[] iconData)
         {
+            // the previous icon was made in code (here or from a picked file), so it is freed
+            if (IconSprite != null)
+            {
+                Object.Destroy(IconSprite.texture);
+                Object.Destroy(IconSprite);
+            }
             // The 2x2 size is only a starting value that LoadImage replaces with the decoded image
             // size.
             if (containsIconPng)

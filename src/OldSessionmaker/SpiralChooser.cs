@@ -52,7 +52,8 @@ namespace OldSessionmaker
             currentSpiralIndex++;
             if (currentSpiralIndex >= Spirals.Length)
             {
-                currentSpiralIndex = 0;
+                // with an empty Spirals array this is -1, no spiral, as in PreviousSpiral
+                currentSpiralIndex = Spirals.Length > 0 ? 0 : -1;
             }
             UpdateSpiralPreview();
             return GetCurrentSpiralName();

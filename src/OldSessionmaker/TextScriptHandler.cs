@@ -74,9 +74,9 @@ namespace OldSessionmaker
                     // after "0 | 5 | Hi" the new line begins "5 | ".
                     if (inputText.EndsWith("\r\n") || inputText.EndsWith("\n") || inputText.EndsWith("\r"))
                     {
-                        // lastLength is a double added with the current culture's decimal
-                        // separator, while the parser only accepts a point.
-                        inputText += lastLength;
+                        // lastLength is written with a point, the only decimal separator the
+                        // parser accepts, whatever the current culture.
+                        inputText += lastLength.ToString(CultureInfo.InvariantCulture);
                         inputText += " | ";
                         // this sets the same value to the inputfield and raises an event ... :-(
                         // and sets the cursor to the start of the line

@@ -147,6 +147,8 @@ namespace UnityEngine
             Debug.LogError("Coroutine couldn't be started because the game object '" + name + "' is inactive!");
             return null;
         }
+
+        public void StopAllCoroutines() => Coroutines.StopAll(this);
     }
 
     public class Transform : Component

@@ -166,10 +166,20 @@ namespace UnityEngine.XR
         /// <summary>The host's side: a tracked node at a pose (added the first time).</summary>
         public static void SetNode(XRNode node, Vector3 position, Quaternion rotation)
         {
-            bool added = !nodes.ContainsKey(node);
+            bool added = !nodes.TryGetValue(node, out var old);
             var state = new XRNodeState { nodeType = node, tracked = true, position = position, rotation = rotation };
             nodes[node] = state;
             if (added) nodeAdded?.Invoke(state);
+            else if (!old.tracked) trackingAcquired?.Invoke(state);
+        }
+
+        /// <summary>The host's side: a node's tracking is lost (it stays listed, untracked).</summary>
+        public static void LoseNode(XRNode node)
+        {
+            if (!nodes.TryGetValue(node, out var state)) return;
+            state.tracked = false;
+            nodes[node] = state;
+            trackingLost?.Invoke(state);
         }
     }
 }
