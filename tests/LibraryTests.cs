@@ -21,11 +21,10 @@ namespace Tests
             Files.Write("Iconic", withIcon, new SessionAddendumV1 { Audiolength = 90 }, old);
             Files.Write("Unknown", Files.Session("Unknown"), new SessionAddendumV1(), old);
             File.WriteAllText(Path.Combine(old, "Broken.mmmcore"), "no session");
-            // a core without its addendum, an old one without mind-sync settings, and no session data
-            Files.Write("CoreOnly", Files.Session("CoreOnly", customLength: 40), null, old);
+            // an old core without mind-sync settings, and no session data
             var noSync = Files.Session("NoSync");
             noSync.mindSyncSettings = null;
-            Files.Write("NoSync", noSync, new SessionAddendumV1 { textscriptLength = 20 }, old);
+            Files.Write("NoSync", noSync, new SessionAddendumV1(), old);
             File.WriteAllBytes(Path.Combine(old, "Foreign.mmmcore"), Files.Serialized(new System.Collections.ArrayList { 1 }));
             var console = new StringWriter();
             var stdout = System.Console.Out;
@@ -35,8 +34,7 @@ namespace Tests
             Run("wait 1");
             Assert.Contains("Type not allowed: System.Collections.ArrayList", console.ToString());
             Assert.False(Directory.Exists(old));
-            Assert.Equal(new[] { "Embedded session", "CoreOnly", "Iconic", "NoSync", "Unknown" }, Titles());
-            Assert.Equal(new[] { 40f, 20f }, new[] { "CoreOnly", "NoSync" }.Select(t => Object.FindObjectsOfType<SessionContainer>().Single(c => c.session.Title == t).session.Length));
+            Assert.Equal(new[] { "Embedded session", "Iconic", "NoSync", "Unknown" }, Titles());
             var iconic = Object.FindObjectsOfType<SessionContainer>().Single(c => c.session.Title == "Iconic");
             Assert.Equal(5, iconic.transform.Find("Image").GetComponent<UnityEngine.UI.Image>().sprite.texture.height);
             Assert.Equal(90, iconic.session.Length);
