@@ -29,9 +29,8 @@ namespace Tests
             var console = new StringWriter();
             var stdout = System.Console.Out;
             System.Console.SetOut(console);
-            try { Host.Start("hub"); }
+            try { Host.Start("hub"); Run("wait 1"); }
             finally { System.Console.SetOut(stdout); }
-            Run("wait 1");
             Assert.Contains("Type not allowed: System.Collections.ArrayList", console.ToString());
             Assert.False(Directory.Exists(old));
             Assert.Equal(new[] { "Embedded session", "Iconic", "NoSync", "Unknown" }, Titles());
