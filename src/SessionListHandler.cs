@@ -91,8 +91,8 @@ public class SessionListHandler : MonoBehaviour {
                         }
                     }
                     catch (System.Exception e) {
-                        // Context: starting .mmcore files with core, but without Addendum
-                        //          shouldn't crash app now.
+                        // Context: a core without Addendum is read above with an empty one;
+                        //          a damaged .mmcore file is logged here and left out.
                         Debug.LogError(e.Message);
                     }
                 }

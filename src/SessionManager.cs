@@ -78,8 +78,8 @@ public class SessionManager : MonoBehaviour {
             }
         }
         catch (Exception e) {
-            // Context: starting .mmcore files with core, but without Addendum
-            //          shouldn't crash app now.
+            // Context: a core without Addendum is read above with an empty one;
+            //          a damaged .mmcore file is logged here.
             Debug.LogError(e.Message);
         }
         session = myLoadedSession;
@@ -99,7 +99,7 @@ public class SessionManager : MonoBehaviour {
         var mindsyncSettings = session.mindSyncSettings;
         // the settings carry CustomLength, which sets the session's length whether or not tones or strobe run
         MindSyncManager.InitFromFileSettings(mindsyncSettings);
-        if (mindsyncSettings == null || !(mindsyncSettings.UseBinauralBeats || mindsyncSettings.UseSlowStrobe)) {
+        if (!(mindsyncSettings.UseBinauralBeats || mindsyncSettings.UseSlowStrobe)) {
             MindSyncManager.gameObject.SetActive(false);
         }
 
