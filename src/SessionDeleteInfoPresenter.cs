@@ -30,7 +30,7 @@ public class SessionDeleteInfoPresenter : MonoBehaviour {
 
     public void OnDeleteButton() {
         OnDeleteStart.Invoke();
-        var path = Application.persistentDataPath + "/.v1Sessions";
+        var path = Application.persistentDataPath + "/" + TorradorGlobals.version1PathSuffix;
 
         if (!Directory.Exists(path)) {
             return;

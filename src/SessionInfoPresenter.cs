@@ -68,7 +68,7 @@ public class SessionInfoPresenter : MonoBehaviour {
 
         var filename = session.filename;
 
-        var basePath = Application.persistentDataPath + "/.v1Sessions";
+        var basePath = Application.persistentDataPath + "/" + TorradorGlobals.version1PathSuffix;
         var sessionFilePath = basePath + "/" + filename;
         var sessionExtractedPath =
             basePath + "/" + Path.GetFileNameWithoutExtension(sessionFilePath) + "/";

@@ -55,7 +55,7 @@ public class SessionListHandler : MonoBehaviour {
         sessionList.AddRange(GetEmbeddedSession());
 
         var basePathOld = Application.persistentDataPath + "/" + version1PathSuffixOld;
-        var basePath = Application.persistentDataPath + "/" + ".v1Sessions";
+        var basePath = Application.persistentDataPath + "/" + TorradorGlobals.version1PathSuffix;
         if (Directory.Exists(basePathOld)) {
             Directory.Move(basePathOld, basePath);
         }

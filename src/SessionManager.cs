@@ -56,7 +56,7 @@ public class SessionManager : MonoBehaviour {
 
     public void initFromSessionFile(string sessionFile) {
         this.sessionFile = sessionFile;
-        var path = Application.persistentDataPath + "/.v1Sessions";
+        var path = Application.persistentDataPath + "/" + TorradorGlobals.version1PathSuffix;
         var sessionFilePath = path + "/" + sessionFile;
         var sessionExtractedPath = path + "/" + Path.GetFileNameWithoutExtension(sessionFilePath) + "/";
 
@@ -247,7 +247,7 @@ public class SessionManager : MonoBehaviour {
             session.formatVersion = 1;
 
             // save it
-            var path = Application.persistentDataPath + "/.v1Sessions";
+            var path = Application.persistentDataPath + "/" + TorradorGlobals.version1PathSuffix;
 
             var sessionFilePath = path + "/" + sessionFile;
             var sessionExtractedPath = path + "/" + Path.GetFileNameWithoutExtension(sessionFilePath) + "/";

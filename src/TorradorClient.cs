@@ -155,7 +155,7 @@ public static class TorradorFileHandler
 
     public static bool UnzipTemporaryFile(string sourcefile)
     {
-        var path = Application.persistentDataPath + "/.v1Sessions";
+        var path = Application.persistentDataPath + "/" + TorradorGlobals.version1PathSuffix;
 
         if (!System.IO.Directory.Exists(path))
         {
@@ -223,7 +223,7 @@ public static class TorradorFileHandler
 
     private static bool HandleNewFinalizedSessions()
     {
-        var path = Application.persistentDataPath + "/.v1Sessions";
+        var path = Application.persistentDataPath + "/" + TorradorGlobals.version1PathSuffix;
 
         var testi = FileManagement.ListFiles(path, true, false);
 
