@@ -149,8 +149,6 @@ public class PictureSubliminalManager : MonoBehaviour
 
     private void ShowNextSublim()
     {
-        var randomPicturdeIndex = UnityEngine.Random.Range(0, textures.Count - 1);
-
         SublimPics[currentSublimIndex].transform.localPosition = NewRandomSubliminalPosition();
         SublimPics[currentSublimIndex].SetTexture(textures[UnityEngine.Random.Range(0, textures.Count)]);
 

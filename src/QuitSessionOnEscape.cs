@@ -17,8 +17,6 @@ public class QuitSessionOnEscape : MonoBehaviour
 
     public void ExitSession()
     {
-        var fader = FindObjectOfType<ScreenFader>();
-
         var hubName = "hub";
 
         var gmInstance = FindObjectOfType<GeneralManager>();

@@ -24,7 +24,7 @@ public class SessionContainer : MonoBehaviour
             else
             {
                 var returnString = String.Empty;
-                var tsp = TimeSpan.FromSeconds((double)Length);
+                var tsp = TimeSpan.FromSeconds(Length);
                 if (tsp.Days > 0)
                 {
                     returnString = returnString + tsp.Days + (tsp.Days != 1 ? " days" : " day");

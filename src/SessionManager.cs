@@ -250,7 +250,6 @@ public class SessionManager : MonoBehaviour {
             var path = Application.persistentDataPath + "/" + TorradorGlobals.version1PathSuffix;
 
             var sessionFilePath = path + "/" + sessionFile;
-            var sessionExtractedPath = path + "/" + Path.GetFileNameWithoutExtension(sessionFilePath) + "/";
 
             var formatter = new BinaryFormatter();
             var stream = File.Open(sessionFilePath, FileMode.Truncate);
@@ -283,7 +282,6 @@ public class SessionManager : MonoBehaviour {
 
     private IEnumerator LoadClipViaRacl(string audiofilepath) {
         var clip = Manager.Load(audiofilepath, true, true, true);
-        var loadstate = Manager.GetAudioClipLoadState(clip);
 
         // wait for loader to load its data
         yield return null;

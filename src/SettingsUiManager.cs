@@ -156,7 +156,7 @@ public class SettingsUiManager : MonoBehaviour
         T[] arrayOfObjects = FindObjectsOfType<T>();
         foreach(T thing in arrayOfObjects)
         {
-            iSettingsDependency settingsListener = (iSettingsDependency)(object)thing;
+            iSettingsDependency settingsListener = (iSettingsDependency)thing;
             settingsListener.ReloadPlayerSettings();
         }
     }

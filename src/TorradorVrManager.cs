@@ -402,13 +402,6 @@ public class TorradorVrManager : MonoBehaviour
 			    
 			    break;
         }
-
-        if (_vrPlatform == VrPlatform.OCULUS)
-        {
-        }
-        else if (_vrPlatform == VrPlatform.VIVE)
-        {
-        }
 	}
 
 	/// <summary> Update the button states for buttons associated with axis thresholds. This function assumes, that we get
@@ -458,21 +451,13 @@ public class TorradorVrManager : MonoBehaviour
     
 	/// <summary> Update information about controller and/or remotes connected and their current position and orientation </summary>
 	private void UpdateTrackingInfo() {
-		string modelString = UnityEngine.XR.XRDevice.model;
-        UnityEngine.XR.TrackingSpaceType space = UnityEngine.XR.XRDevice.GetTrackingSpaceType();
-        Vector3 position = Vector3.zero;
-        Quaternion rotation = Quaternion.identity;
-        Vector3 scale = Vector3.one;
-        Quaternion deviceRotation = Quaternion.identity;
-        float renderScale = UnityEngine.XR.XRSettings.renderViewportScale;
-        var nodes = new List<XRNodeState>();
+		var nodes = new List<XRNodeState>();
         UnityEngine.XR.InputTracking.GetNodeStates(nodes);
         // The moved flags are reset on every call and stay false unless a hand passes the movement
         // threshold this frame.
         rightHandMoved = leftHandMoved = false;
         foreach (var node in nodes) {
-	        var type = node.nodeType;
-	        switch (type) {
+	        switch (node.nodeType) {
 	        case UnityEngine.XR.XRNode.LeftHand:
 		        if (node.tracked && node.TryGetPosition(out Vector3 leftPosition) && node.TryGetRotation(out Quaternion leftRotation)) {
 			        // The stored pose is only replaced on movement, so slow drift builds up

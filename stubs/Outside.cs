@@ -142,8 +142,6 @@ namespace RuntimeAudioClipLoader
     /// .mp3 (NLayer) into an AudioClip.</summary>
     public static class Manager
     {
-        static readonly Dictionary<AudioClip, AudioDataLoadState> states = new Dictionary<AudioClip, AudioDataLoadState>();
-
         public static AudioClip Load(string filePath, bool doStream = false, bool loadInBackground = true, bool useCache = true)
         {
             AudioClip clip;
@@ -164,19 +162,14 @@ namespace RuntimeAudioClipLoader
                         clip = LoadWav(name, File.ReadAllBytes(filePath));
                         break;
                 }
-                states[clip] = AudioDataLoadState.Loaded;
             }
             catch (Exception e)
             {
                 Debug.LogError("could not load " + filePath + ": " + e.Message);
                 clip = AudioClip.Create(Path.GetFileNameWithoutExtension(filePath), 0, 1, 48000, false);
-                states[clip] = AudioDataLoadState.Failed;
             }
             return clip;
         }
-
-        public static AudioDataLoadState GetAudioClipLoadState(AudioClip clip) =>
-            clip != null && states.TryGetValue(clip, out var s) ? s : AudioDataLoadState.Unloaded;
 
         static AudioClip Decode(string name, int channels, int rate, Func<float[], int, int> read)
         {

@@ -56,8 +56,6 @@ namespace OldSessionmaker
         /// </summary>
         public void ValidateInputs()
         {
-            float temp = 0;
-
             // Binaural base frequency must be at least more than 0
             MarkInput(BaseToneInput, IsPositiveFloat(BaseToneInput.text));
 

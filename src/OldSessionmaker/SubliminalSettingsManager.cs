@@ -39,8 +39,6 @@ namespace OldSessionmaker
 
         public void ValidateInputs()
         {
-            float temp = 0;
-
             // Minimum stay must be at least more than 0
             // Stay min must be smaller than stay max
             MarkInput(StayTimeMinInput, IsPositiveFloatAndLowerThanInclusive(StayTimeMinInput.text, StayTimeMaxInput.text));

@@ -117,7 +117,6 @@ namespace TMPro
 namespace UnityEngine.XR
 {
     public enum XRNode { LeftEye, RightEye, CenterEye, Head, LeftHand, RightHand }
-    public enum TrackingSpaceType { Stationary, RoomScale }
 
     public struct XRNodeState
     {
@@ -136,7 +135,6 @@ namespace UnityEngine.XR
         public static string[] supportedDevices { get; set; } = { "None", "Oculus", "OpenVR", "daydream", "cardboard" };
         public static string loadedDeviceName { get; set; } = "";
         public static float eyeTextureResolutionScale { get; set; } = 1f;
-        public static float renderViewportScale { get; set; } = 1f;
         public static void LoadDeviceByName(string deviceName) => loadedDeviceName = deviceName;
 
         internal static void Reset()
@@ -153,7 +151,6 @@ namespace UnityEngine.XR
         public static bool isPresent { get; set; }
         public static float refreshRate { get; set; }
         public static string model { get; set; } = "";
-        public static TrackingSpaceType GetTrackingSpaceType() => TrackingSpaceType.RoomScale;
     }
 
     public static class InputTracking
