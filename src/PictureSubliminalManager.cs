@@ -49,11 +49,11 @@ public class PictureSubliminalManager : MonoBehaviour
                 if (textures == null || textures.Count == 0)
                 {
                     textures = new List<Texture>();
-                    var urls = Resources.LoadAll(resourcePath, typeof(Texture)).Cast<Texture>();
-                    foreach (var url in urls)
+                    var loadedTextures = Resources.LoadAll(resourcePath, typeof(Texture)).Cast<Texture>();
+                    foreach (var texture in loadedTextures)
                     {
-                        Debug.Log(url.name);
-                        textures.Add(url);
+                        Debug.Log(texture.name);
+                        textures.Add(texture);
                     }
                 }
 

@@ -5,9 +5,9 @@ public class QuitSessionOnAnyInput : MonoBehaviour
 {
 	void Start () 
 	{
-		CardboardMagnetSensor magneti = GetComponent<CardboardMagnetSensor>();
+		CardboardMagnetSensor magnetSensor = GetComponent<CardboardMagnetSensor>();
 
-		if (magneti != null)
+		if (magnetSensor != null)
 		{
 			CardboardMagnetSensor.OnCardboardTrigger += OnCardBoardTrigger;
 		}

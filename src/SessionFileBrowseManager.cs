@@ -32,7 +32,7 @@ public class SessionFileBrowseManager : MonoBehaviour {
         }
     }
 
-    private void UpdateStatus(string p0) {
-        OpenResultStatus.text = "Status: " + p0;
+    private void UpdateStatus(string status) {
+        OpenResultStatus.text = "Status: " + status;
     }
 }

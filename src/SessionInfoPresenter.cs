@@ -81,52 +81,52 @@ public class SessionInfoPresenter : MonoBehaviour {
 
         stream.Close();
 
-        var sb = new List<string>();
+        var features = new List<string>();
 
         if (!string.IsNullOrEmpty(myLoadedSession.textScript)) {
-            sb.Add("text script");
+            features.Add("text script");
         }
 
         if (myLoadedSession.mindSyncSettings != null) {
             if (myLoadedSession.mindSyncSettings.UseSlowStrobe) {
-                sb.Add("strobe effect");
+                features.Add("strobe effect");
             }
 
             if (myLoadedSession.mindSyncSettings.UseBinauralBeats) {
-                sb.Add("binaural beats");
+                features.Add("binaural beats");
             }
 
             if (myLoadedSession.mindSyncSettings.UseIsochronicTones) {
-                sb.Add("isochronic tones");
+                features.Add("isochronic tones");
             }
         }
 
         if (myLoadedSession.audiofile != null && !string.IsNullOrEmpty(myLoadedSession.audiofile.Path)) {
-            sb.Add("recorded audiofile");
+            features.Add("recorded audiofile");
         }
 
         if (myLoadedSession.textSubliminals != null &&
             !string.IsNullOrEmpty(myLoadedSession.textSubliminals.Subliminals)) {
-            sb.Add("text subliminals");
+            features.Add("text subliminals");
         }
 
         if (Directory.Exists(sessionExtractedPath + "sublimpics/")) {
             var smallImagesPathes = new List<string>();
             smallImagesPathes.AddRange(Directory.GetFiles(sessionExtractedPath + "sublimpics/"));
             if (smallImagesPathes.Count > 0) {
-                sb.Add("picture subliminals");
+                features.Add("picture subliminals");
             }
         }
 
-        if (sb.Count == 0) {
+        if (features.Count == 0) {
             return "None";
         }
 
         var retWithCommas = new StringBuilder();
-        retWithCommas.Append(sb[0]);
-        if (sb.Count > 1) {
-            for (var i = 1; i < sb.Count; i++) {
-                retWithCommas.Append(", " + sb[i]);
+        retWithCommas.Append(features[0]);
+        if (features.Count > 1) {
+            for (var i = 1; i < features.Count; i++) {
+                retWithCommas.Append(", " + features[i]);
             }
         }
 
@@ -156,10 +156,10 @@ public class SessionInfoPresenter : MonoBehaviour {
     }
 
     private void UpdateOverrideSettingsInGeneralManager() {
-        var GenMan = FindObjectOfType<GeneralManager>();
-        GenMan.overrideIsSet = toggleOverride.IsOn;
-        GenMan.overrideNoMenu = toggleNoMenu.IsOn;
-        GenMan.overrideShouldLoop = toggleLoop.IsOn;
+        var generalManager = FindObjectOfType<GeneralManager>();
+        generalManager.overrideIsSet = toggleOverride.IsOn;
+        generalManager.overrideNoMenu = toggleNoMenu.IsOn;
+        generalManager.overrideShouldLoop = toggleLoop.IsOn;
     }
 
     public void UpdateNoMenuToggle() {

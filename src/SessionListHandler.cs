@@ -24,8 +24,7 @@ public class SessionListHandler : MonoBehaviour {
 
     private IEnumerator RepopulateLibraryView() {
         ClearList();
-        var index = 0;
-        for (; index < sessionList.Count; index++) {
+        for (var index = 0; index < sessionList.Count; index++) {
             yield return null;
             var sessionDescriptor = sessionList[index];
             var newButton = Instantiate(SessionItemButtonPrefab, ScrollviewContentRoot) as GameObject;
@@ -80,14 +79,14 @@ public class SessionListHandler : MonoBehaviour {
 
                 {
                     try {
-                        var myLoadedSession1 = (Session) formatter.Deserialize(stream);
+                        var loadedCore = (Session) formatter.Deserialize(stream);
 
-                        if (myLoadedSession1.formatVersion == 1 && stream.Position < stream.Length) {
-                            var myloadedSession2 = (SessionAddendumV1) formatter.Deserialize(stream);
-                            mySession = new Session_1_1(myLoadedSession1, myloadedSession2);
+                        if (loadedCore.formatVersion == 1 && stream.Position < stream.Length) {
+                            var loadedAddendum = (SessionAddendumV1) formatter.Deserialize(stream);
+                            mySession = new Session_1_1(loadedCore, loadedAddendum);
                         }
                         else {
-                            mySession = new Session_1_1(myLoadedSession1, null);
+                            mySession = new Session_1_1(loadedCore, null);
                         }
                     }
                     catch (System.Exception e) {

@@ -85,11 +85,11 @@ public class SessionManager : MonoBehaviour {
         session = myLoadedSession;
 
         stream.Close();
-        var GenMan = FindObjectOfType<GeneralManager>();
+        var generalManager = FindObjectOfType<GeneralManager>();
 
         SessionIsLooping = session.IsLooping;
-        if (GenMan.overrideIsSet) {
-            SessionIsLooping = GenMan.overrideShouldLoop;
+        if (generalManager.overrideIsSet) {
+            SessionIsLooping = generalManager.overrideShouldLoop;
         }
         // if no hypnoknob setting is stored in the session, the default dynamic spiral stays active
         if (!string.IsNullOrEmpty(session.HypnoticEffect)) {
@@ -199,10 +199,10 @@ public class SessionManager : MonoBehaviour {
     }
 
     private void QuitSession() {
-        var QS = FindObjectOfType<QuitSessionOnEscape>();
+        var quitSessionOnEscape = FindObjectOfType<QuitSessionOnEscape>();
         // Quit
-        if (QS) {
-            QS.ExitSession();
+        if (quitSessionOnEscape) {
+            quitSessionOnEscape.ExitSession();
         }
     }
 

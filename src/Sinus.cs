@@ -27,14 +27,14 @@ public class Sinus : MonoBehaviour
 
     void OnAudioFilterRead(float[] data, int channels)
     {
-        double carrierFrequency = BaseFrequency;
-        double beatFrequency = BaseFrequency;
+        double leftFrequency = BaseFrequency;
+        double rightFrequency = BaseFrequency;
 
         if (useBinaureals)
         {
             // For example 440 with a 20 beat gives 430 Hz left and 450 Hz right.
-            carrierFrequency = BaseFrequency - BinauralFrequency / 2.0;
-            beatFrequency = BaseFrequency + BinauralFrequency / 2.0;
+            leftFrequency = BaseFrequency - BinauralFrequency / 2.0;
+            rightFrequency = BaseFrequency + BinauralFrequency / 2.0;
         }
 
         double finalGain = gain * Intensity;
@@ -42,10 +42,10 @@ public class Sinus : MonoBehaviour
         if (finalGain > 1.0)
             finalGain = 1.0;
 
-        double testGain = finalGain;
+        double currentGain = finalGain;
 
-        incrementLeft = carrierFrequency * 2.0 * System.Math.PI / sampling_frequency;
-        incrementRight = beatFrequency * 2.0 * System.Math.PI / sampling_frequency;
+        incrementLeft = leftFrequency * 2.0 * System.Math.PI / sampling_frequency;
+        incrementRight = rightFrequency * 2.0 * System.Math.PI / sampling_frequency;
         incrementIso = BinauralFrequency * 2.0 * Mathf.PI / sampling_frequency;
 
         // Writes only the first two channels of each frame, so the buffer must have at least two
@@ -58,10 +58,10 @@ public class Sinus : MonoBehaviour
             phaseIso += incrementIso;
 
             if (useIsochronics)
-                testGain = finalGain * System.Math.Sin(phaseIso);
+                currentGain = finalGain * System.Math.Sin(phaseIso);
 
-            data[i] = (float)(testGain * System.Math.Sin(phaseLeft));
-            data[i + 1] = (float)(testGain * System.Math.Sin(phaseRight));
+            data[i] = (float)(currentGain * System.Math.Sin(phaseLeft));
+            data[i + 1] = (float)(currentGain * System.Math.Sin(phaseRight));
 
             if (phaseLeft > 2.0 * System.Math.PI)
                 phaseLeft -= 2.0 * System.Math.PI;

@@ -101,12 +101,12 @@ public class SpiralChanger : MonoBehaviour
         }
 
         // Names are matched case-insensitively against the child object names.
-        string str = prefabName.ToLowerInvariant();
+        string lowerPrefabName = prefabName.ToLowerInvariant();
         int activeIndex = -1;
         for (int i = 0; i < spirals.Count; i++)
         {
             // Set the prefab to active if the name matches
-            if (spirals[i].name.ToLowerInvariant().Equals(str))
+            if (spirals[i].name.ToLowerInvariant().Equals(lowerPrefabName))
             {
                 activeIndex = i;
                 spirals[activeIndex].SetActive(true);

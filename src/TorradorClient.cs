@@ -177,8 +177,8 @@ public static class TorradorFileHandler
             return false;
         }
 
-        var unziplzip = new int[1];
-        var returnCode = lzip.decompress_File(sourcefile, path, unziplzip);
+        var progress = new int[1];
+        var returnCode = lzip.decompress_File(sourcefile, path, progress);
         Debug.Log("Tried to unzip session to " + path + "/");
         Debug.Log("unzipstatus: "+returnCode);
 
@@ -187,9 +187,9 @@ public static class TorradorFileHandler
             return false;
         }
 
-        var yepstatus = HandleNewFinalizedSessions();
+        var finalizedSessionsUnpacked = HandleNewFinalizedSessions();
  
-        if (!yepstatus)
+        if (!finalizedSessionsUnpacked)
         {
             return false;
         }
@@ -202,13 +202,13 @@ public static class TorradorFileHandler
             var formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
             formatter.Binder = new SessionTypeBinder();
             using System.IO.FileStream fs = System.IO.File.Open(metaFilePath, System.IO.FileMode.Open);
-            var session2 = (Session)formatter.Deserialize(fs);
+            var session = (Session)formatter.Deserialize(fs);
             fs.Close();
 
             var sessionInfo = new SessionContainer.SessionDescriptor();
             sessionInfo.isStandAloneScene = false;
-            sessionInfo.Title = session2.Name;
-            sessionInfo.Description = session2.Description;
+            sessionInfo.Title = session.Name;
+            sessionInfo.Description = session.Description;
             sessionInfo.filename = metaFileName;
             return true;
 
@@ -225,9 +225,9 @@ public static class TorradorFileHandler
     {
         var path = Application.persistentDataPath + "/" + TorradorGlobals.version1PathSuffix;
 
-        var testi = FileManagement.ListFiles(path, true, false);
+        var files = FileManagement.ListFiles(path, true, false);
 
-        foreach (var file in testi)
+        foreach (var file in files)
         {
             if (!".mmmfinal".Equals(System.IO.Path.GetExtension(file)))
             {
@@ -249,8 +249,8 @@ public static class TorradorFileHandler
 
             DecryptSession(sourceFilePath + ".mmmmm", ki);
 
-            var unziplzip = new int[1];
-            var returnCode = lzip.decompress_File(sourceFilePath + ".mmmmmm", path, unziplzip);
+            var progress = new int[1];
+            var returnCode = lzip.decompress_File(sourceFilePath + ".mmmmmm", path, progress);
             Debug.Log("Tried to unzip session to " + path + "/");
             Debug.Log("unzipstatus: " + returnCode);
 

@@ -118,7 +118,7 @@ namespace OldSessionmaker
 
         }
 
-        private Sprite LoadSprite(byte[] iconData, string getFileName)
+        private Sprite LoadSprite(byte[] iconData, string fileName)
         {
             //Create a new texture with placeholder values
             Texture2D spriteTexture = new Texture2D(2, 2);
@@ -128,7 +128,7 @@ namespace OldSessionmaker
 
             //Make a sprite by converting the texture
             Sprite tempSprite = Sprite.Create(spriteTexture, new Rect(0, 0, spriteTexture.width, spriteTexture.height), Vector2.zero);
-            tempSprite.name = getFileName;
+            tempSprite.name = fileName;
             return tempSprite;
         }
 

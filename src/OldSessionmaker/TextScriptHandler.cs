@@ -192,35 +192,35 @@ namespace OldSessionmaker
             // and 5 seconds".
             var scriptLengthSeconds = (int)(scriptLength % 60);
 
-            var abgelaufen = "Length of Script: ";
+            var lengthText = "Length of Script: ";
             if (scriptLengthMinutes > 0)
             {
                 if (scriptLengthMinutes == 1)
                 {
-                    abgelaufen += "1 minute";
+                    lengthText += "1 minute";
                 }
                 else
                 {
-                    abgelaufen = abgelaufen + scriptLengthMinutes + " minutes";
+                    lengthText = lengthText + scriptLengthMinutes + " minutes";
                 }
             }
             if (scriptLengthSeconds > 0)
             {
                 if (scriptLengthMinutes > 0)
                 {
-                    abgelaufen += " and ";
+                    lengthText += " and ";
                 }
                 if (scriptLengthSeconds == 1)
                 {
-                    abgelaufen += "1 second";
+                    lengthText += "1 second";
                 }
                 else
                 {
-                    abgelaufen = abgelaufen + scriptLengthSeconds + " seconds";
+                    lengthText = lengthText + scriptLengthSeconds + " seconds";
                 }
             }
 
-            LengthInfo.text = abgelaufen;
+            LengthInfo.text = lengthText;
 
             // Only updated after a successful parse, so auto-added seconds always come from the
             // last valid script.
