@@ -9,7 +9,6 @@ public class MouseRayToCuiController : MonoBehaviour
 	// Update is called once per frame
 	void Update () 
 	{
-		Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
 		List<GameObject> clickableObjects = CuiRaycaster.GetObjectsUnderScreenPos(Input.mousePosition);
 
 		if (Input.GetButtonDown("Fire1"))

@@ -119,8 +119,6 @@ namespace OldSessionmaker
             // counted for the line numbers in errors.
             var lines = Regex.Split(text, "\r\n|\r|\n");
 
-            var scriptLines = new List<ScriptLineAlt>();
-
             double startTime = 0;
             double stayTime = 0;
 

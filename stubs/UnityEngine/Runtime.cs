@@ -191,16 +191,7 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public StereoTargetEyeMask stereoTargetEye = StereoTargetEyeMask.Both;
-        public float fieldOfView = 60f;
         public static Camera main => Engine.Live<Camera>().FirstOrDefault(c => c.enabled && c.tag == "MainCamera");
-
-        public Ray ScreenPointToRay(Vector3 pos)
-        {
-            var tan = (float)Math.Tan(fieldOfView * Mathf.Deg2Rad / 2);
-            var x = (pos.x / Screen.width * 2 - 1) * tan * Screen.width / Screen.height;
-            var y = (pos.y / Screen.height * 2 - 1) * tan;
-            return new Ray(transform.position, transform.rotation * new Vector3(x, y, 1));
-        }
 
         internal override string Describe() => "stereoTargetEye " + stereoTargetEye;
     }
