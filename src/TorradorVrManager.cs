@@ -451,7 +451,7 @@ public class TorradorVrManager : MonoBehaviour
     
 	/// <summary> Update information about controller and/or remotes connected and their current position and orientation </summary>
 	private void UpdateTrackingInfo() {
-		var nodes = new List<XRNodeState>();
+        var nodes = new List<XRNodeState>();
         UnityEngine.XR.InputTracking.GetNodeStates(nodes);
         // The moved flags are reset on every call and stay false unless a hand passes the movement
         // threshold this frame.
